@@ -1,0 +1,57 @@
+using UnityEngine;
+
+/// <summary>
+/// Base class for a group of tabs.
+/// </summary>
+public abstract class UITabGroup : MonoBehaviour
+{
+
+	[SerializeField] protected UITab[] Tabs;
+
+	[SerializeField] protected int	CurrentTabIndex;
+						
+	/// <summary>
+	/// Wraps past the last tab to the first. With a single tab the index does not change, so
+	/// nothing is deselected or reselected.
+	/// </summary>
+	public void SelectNext()
+	{
+		if ( Tabs != null )
+		{
+			int oldIndex = CurrentTabIndex;
+			++CurrentTabIndex;
+			if ( CurrentTabIndex >= Tabs.Length )
+			{
+				CurrentTabIndex = 0;
+			}
+
+			if ( oldIndex != CurrentTabIndex )
+			{
+				Tabs[oldIndex].Deselect();
+				Tabs[CurrentTabIndex].Select();
+			}
+		}
+	}
+						
+	/// <summary>
+	/// Wraps below zero to the last tab; an empty array leaves the index at -1.
+	/// </summary>
+	public void SelectPrevious()
+	{
+		if ( Tabs != null )
+		{
+			int oldIndex = CurrentTabIndex;
+			--CurrentTabIndex;
+			if ( CurrentTabIndex < 0 )
+			{
+				CurrentTabIndex = Tabs.Length - 1;
+			}
+
+			if ( oldIndex != CurrentTabIndex )
+			{
+				Tabs[oldIndex].Deselect();
+				Tabs[CurrentTabIndex].Select();
+			}
+		}
+	}
+}
