@@ -139,7 +139,7 @@ public class GameLoadAdditive : MonoBehaviour
             //remove name formatting modifier
             characterHandle = (characterHandle.EndsWith("Alt"))? characterHandle.Replace("Alt", string.Empty) : characterHandle;
 
-            if (ManualSingleton<SoundManager>.Instance.GetEventBankRefCount(characterHandle) <= 0)
+            if (ManualSingleton<SoundManager>.Instance.GetEventBankRefCount(string.Format("{0}SoundBank", characterHandle)) <= 0)
             {
                 ManualSingleton<SoundManager>.Instance.LoadEventBank(string.Format("{0}SoundBank", characterHandle));
                 yield return new WaitForEndOfFrame();

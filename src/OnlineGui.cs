@@ -63,13 +63,13 @@ public class OnlineGui : MonoBehaviour {
                                 _createLobbyInputIcon.StopAnimation();
                                 // Keyboard wins if any player uses it; otherwise the gamepad
                                 // prompt is shown.
-                                _createLobbyInputIcon.InputType = (ManualSingleton<PlayerManager>.Instance.AnyPlayersUsingInputType(Ralritor.InputType.Keyboard)) ? Ralritor.InputType.Keyboard : Ralritor.InputType.Gamepad;
+                                _createLobbyInputIcon.InputType = (ManualSingleton<PlayerManager>.Instance.AnyPlayersUsingInputType(Ralritor.InputType.Keyboard)) ? Ralritor.InputType.Keyboard : Ralritor.InputType.Controller;
                                 _joinLobbyInputIcon.StopAnimation();
-                                _joinLobbyInputIcon.InputType = (ManualSingleton<PlayerManager>.Instance.AnyPlayersUsingInputType(Ralritor.InputType.Keyboard)) ? Ralritor.InputType.Keyboard : Ralritor.InputType.Gamepad;
+                                _joinLobbyInputIcon.InputType = (ManualSingleton<PlayerManager>.Instance.AnyPlayersUsingInputType(Ralritor.InputType.Keyboard)) ? Ralritor.InputType.Keyboard : Ralritor.InputType.Controller;
                                 _inviteFriendInputIcon.StopAnimation();
-                                _inviteFriendInputIcon.InputType = (ManualSingleton<PlayerManager>.Instance.AnyPlayersUsingInputType(Ralritor.InputType.Keyboard)) ? Ralritor.InputType.Keyboard : Ralritor.InputType.Gamepad;
+                                _inviteFriendInputIcon.InputType = (ManualSingleton<PlayerManager>.Instance.AnyPlayersUsingInputType(Ralritor.InputType.Keyboard)) ? Ralritor.InputType.Keyboard : Ralritor.InputType.Controller;
                                 _roomTypeInputIcon.StopAnimation();
-                                _roomTypeInputIcon.InputType = (ManualSingleton<PlayerManager>.Instance.AnyPlayersUsingInputType(Ralritor.InputType.Keyboard)) ? Ralritor.InputType.Keyboard : Ralritor.InputType.Gamepad;
+                                _roomTypeInputIcon.InputType = (ManualSingleton<PlayerManager>.Instance.AnyPlayersUsingInputType(Ralritor.InputType.Keyboard)) ? Ralritor.InputType.Keyboard : Ralritor.InputType.Controller;
                         }
                 }
         }

@@ -35,7 +35,7 @@ public class SPCharacterSelectPanel : MonoBehaviour
 		// Set Up Icons
 		_selectCharacterText.GetComponent<Ralritor.InputIcon>().StopAnimation();
 		// The prompt shows keyboard if any player uses a keyboard, otherwise joypad.
-		_selectCharacterText.GetComponent<Ralritor.InputIcon>().InputType = ManualSingleton<PlayerManager>.Instance.AnyPlayersUsingInputType(Ralritor.InputType.Keyboard) ? Ralritor.InputType.Keyboard : Ralritor.InputType.Joypad;
+		_selectCharacterText.GetComponent<Ralritor.InputIcon>().InputType = ManualSingleton<PlayerManager>.Instance.AnyPlayersUsingInputType(Ralritor.InputType.Keyboard) ? Ralritor.InputType.Keyboard : Ralritor.InputType.Controller;
 	}
 
 	public void HighLightBox()

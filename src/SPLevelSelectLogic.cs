@@ -38,10 +38,10 @@ public class SPLevelSelectLogic : MenuItemSelectBase
 		configurePanels();
 		_confirmIcon.GetComponent<InputIcon>().StopAnimation();
 		_confirmIcon.GetComponent<InputIcon>().InputType = PlayerManager.Instance.AnyPlayersUsingInputType(Ralritor.InputType.Keyboard) ? 
-			InputType.Keyboard : InputType.Xbox360;
+			InputType.Keyboard : InputType.Controller;
 		_cancelIcon.GetComponent<InputIcon>().StopAnimation();
 		_cancelIcon.GetComponent<InputIcon>().InputType = PlayerManager.Instance.AnyPlayersUsingInputType(Ralritor.InputType.Keyboard) ? 
-			InputType.Keyboard : InputType.Xbox360;
+			InputType.Keyboard : InputType.Controller;
 		
 		StartCoroutine(TweenLevelSelectOn());
     }

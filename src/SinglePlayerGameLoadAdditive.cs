@@ -92,7 +92,7 @@ public class SinglePlayerGameLoadAdditive : MonoBehaviour
 					VOEventBankHandle = VOEventBankHandle.Replace("Alt", string.Empty);
 
 			// A bank already referenced is not loaded again, so duplicate characters load it once.
-			if(ManualSingleton<SoundManager>.Instance.GetEventBankRefCount(VOEventBankHandle) <= 0)
+			if(ManualSingleton<SoundManager>.Instance.GetEventBankRefCount(string.Format("{0}SoundBank", VOEventBankHandle)) <= 0)
 			{
 				ManualSingleton<SoundManager>.Instance.LoadEventBank(string.Format("{0}SoundBank", VOEventBankHandle));
 				yield return new WaitForEndOfFrame();

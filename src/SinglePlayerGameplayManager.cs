@@ -185,7 +185,7 @@ public class SinglePlayerGameplayManager : GameplayManager {
         foreach (var icon in inputIcons) {
             icon.StopAnimation();
             // Keyboard icons show if any player uses the keyboard; otherwise controller icons.
-            icon.GetComponent<InputIcon>().InputType = (ManualSingleton<PlayerManager>.Instance.AnyPlayersUsingInputType(InputType.Keyboard)) ? InputType.Keyboard : InputType.Xbox; ;
+            icon.GetComponent<InputIcon>().InputType = (ManualSingleton<PlayerManager>.Instance.AnyPlayersUsingInputType(InputType.Keyboard)) ? InputType.Keyboard : InputType.Controller; ;
         }
 
         var itemSpawner = GameObject.FindObjectsOfType<ItemSpawner>();

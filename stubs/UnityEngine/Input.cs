@@ -1,0 +1,106 @@
+// Engine stand-in (UnityEngine replacement for running the game on .NET): keyboard and axis input set by the host.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public static class Input
+	{
+		private static readonly HashSet<KeyCode> _pending = new HashSet<KeyCode>();
+		private static readonly HashSet<KeyCode> _held = new HashSet<KeyCode>();
+		private static readonly HashSet<KeyCode> _down = new HashSet<KeyCode>();
+		private static readonly HashSet<KeyCode> _up = new HashSet<KeyCode>();
+		private static readonly Dictionary<string, float> _axes = new Dictionary<string, float>();
+		private static string _pendingString = string.Empty;
+		private static string _inputString = string.Empty;
+
+		public static bool GetKey(KeyCode key)
+		{
+			return _held.Contains(key);
+		}
+
+		public static bool GetKeyDown(KeyCode key)
+		{
+			return _down.Contains(key);
+		}
+
+		public static bool GetKeyUp(KeyCode key)
+		{
+			return _up.Contains(key);
+		}
+
+		public static float GetAxis(string axisName)
+		{
+			float v;
+			return _axes.TryGetValue(axisName, out v) ? v : 0f;
+		}
+
+		public static float GetAxisRaw(string axisName)
+		{
+			return GetAxis(axisName);
+		}
+
+		// Characters typed during this frame ('\b' for backspace, '\n' for return).
+		public static string inputString
+		{
+			get { return _inputString; }
+		}
+
+		// Host hooks (not Unity API), called by EngineHost. Key and string changes show from the next frame.
+		internal static void HostSetKey(KeyCode key, bool down)
+		{
+			if (down)
+			{
+				_pending.Add(key);
+			}
+			else
+			{
+				_pending.Remove(key);
+			}
+		}
+
+		internal static void HostSetAxis(string name, float value)
+		{
+			_axes[name] = value;
+		}
+
+		internal static void HostSetString(string s)
+		{
+			_pendingString = s ?? string.Empty;
+		}
+
+		internal static void HostBeginFrame()
+		{
+			_down.Clear();
+			_up.Clear();
+			foreach (KeyCode k in _pending)
+			{
+				if (!_held.Contains(k))
+				{
+					_down.Add(k);
+				}
+			}
+			foreach (KeyCode k in _held)
+			{
+				if (!_pending.Contains(k))
+				{
+					_up.Add(k);
+				}
+			}
+			_held.Clear();
+			_held.UnionWith(_pending);
+			_inputString = _pendingString;
+			_pendingString = string.Empty;
+		}
+
+		internal static void HostReset()
+		{
+			_pending.Clear();
+			_held.Clear();
+			_down.Clear();
+			_up.Clear();
+			_axes.Clear();
+			_pendingString = string.Empty;
+			_inputString = string.Empty;
+		}
+	}
+}
