@@ -41,11 +41,7 @@ public static class BootScene
 			State state = stateMachine.AddState();
 			state.Name = row[0];
 			Script script = null;
-			if (row[0] == "Boot")
-			{
-				script = boot.AddComponent<AppLoadStateScript>();
-			}
-			else if (row[1] != null)
+			if (row[1] != null)
 			{
 				LoadSceneStateScript loader = boot.AddComponent<LoadSceneStateScript>();
 				loader.SceneName = row[1];
@@ -71,7 +67,8 @@ public static class BootScene
 			}
 		}
 
-		stateMachine.StartStateGuid = stateMachine.GetState("Boot").Guid;
+		// The boot state's AppLoadStateScript is not in the build yet: start in the main menu.
+		stateMachine.StartStateGuid = stateMachine.GetState("MainMenu").Guid;
 		return boot;
 	}
 }
