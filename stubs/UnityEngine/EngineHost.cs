@@ -80,6 +80,9 @@ namespace UnityEngine
 				Debug.LogExceptionInternal(e);
 			}
 			SendToStarted("LateUpdate");
+			GuiLabels.Clear();
+			SendToStarted("OnGUI");
+			s_PressedGuiButton = null;
 			Scheduler.RunCoroutines(true);
 			RunPendingDestroys();
 			RunPendingLoads();
@@ -110,6 +113,8 @@ namespace UnityEngine
 			Network.Reset();
 			Physics.Reset();
 			QuitRequested = false;
+			GuiLabels.Clear();
+			s_PressedGuiButton = null;
 		}
 
 		public static void RegisterScene(string name, Action build)
@@ -131,6 +136,17 @@ namespace UnityEngine
 			}
 			s_Resources[path] = asset;
 		}
+
+		// The texts of the boxes, buttons and labels drawn in the last OnGUI pass.
+		public static readonly List<string> GuiLabels = new List<string>();
+
+		// Presses the GUI button with this text in the next OnGUI pass, as a click would.
+		public static void PressGuiButton(string text)
+		{
+			s_PressedGuiButton = text;
+		}
+
+		internal static string s_PressedGuiButton;
 
 		public static void SetKey(KeyCode key, bool down)
 		{

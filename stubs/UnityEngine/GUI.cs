@@ -24,12 +24,14 @@ namespace UnityEngine
 
 		public static void Box(Rect position, string text)
 		{
+			EngineHost.GuiLabels.Add(text);
 		}
 
-		// No pointer exists here, so a button is never clicked.
+		// No pointer exists here: a button is clicked only when the host presses it (EngineHost.PressGuiButton).
 		public static bool Button(Rect position, string text)
 		{
-			return false;
+			EngineHost.GuiLabels.Add(text);
+			return text == EngineHost.s_PressedGuiButton;
 		}
 	}
 
@@ -37,6 +39,7 @@ namespace UnityEngine
 	{
 		public static void Label(string text)
 		{
+			EngineHost.GuiLabels.Add(text);
 		}
 
 		public static void BeginArea(Rect screenRect, GUIStyle style)

@@ -90,6 +90,23 @@ public class StateMachineTests : EngineTest
 		Assert.Same(second, machine.CurrentState);
 	}
 
+	[Fact]
+	public void DebugPanelListsTheEventsAndAPressTriggersOne()
+	{
+		GameStateManager manager = new GameObject("Boot").AddComponent<GameStateManager>();
+		StateMachine machine = manager.GetComponent<StateMachine>();
+		State first = machine.AddState();
+		State second = machine.AddState();
+		Link(machine, first, "Go", second);
+		Link(machine, first, "Stay", first);
+
+		Frames(1);
+		Assert.Equal(new[] { first.Name, "Go", "Stay" }, EngineHost.GuiLabels);
+		EngineHost.PressGuiButton("Go");
+		Frames(2);
+		Assert.Same(second, GameStateManager.Instance.StateMachine.CurrentState);
+	}
+
 	private class KeptSingleton : ManualSingleton<KeptSingleton>
 	{
 		public static int Created;
