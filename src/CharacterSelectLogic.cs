@@ -314,6 +314,10 @@ public class CharacterSelectLogic : MenuItemSelectBase
 
 	public void ProcessInput()
 	{
+		// Start opens the match settings editor ("EDIT SETTINGS"): anyone may look, CanEditSettings decides who may change.
+		if (HasInputFocus && ManualSingleton<Ralritor.InputManager>.Instance.GetButtonDown("Start"))
+			_settingsSelection.Open();
+
 		// Ignores input when a dialog is active
 		for (int i = 0; i < InControl.InputManager.Devices.Count; ++i)
 		{
@@ -382,7 +386,13 @@ public class CharacterSelectLogic : MenuItemSelectBase
 	// Update is called once per frame
 	void Update()
 	{
-		if (AllowInput && !ManualSingleton<DialogManager>.Instance.PauseWhileActiveDialog) 
+		// While the match settings editor is open it takes the input instead of the boxes.
+		if (_settingsSelection.IsOpen)
+		{
+			if (HasInputFocus)
+				_settingsSelection.ProcessInput(CanEditSettings);
+		}
+		else if (AllowInput && !ManualSingleton<DialogManager>.Instance.PauseWhileActiveDialog) 
 		{
 			ProcessInput();
 		}
@@ -957,6 +967,19 @@ public class CharacterSelectLogic : MenuItemSelectBase
 		{
 			GeneralDialog.ShowWarningDialog(Ralritor.Localisation.LocalisedText("networkerror_failedtofindserver_title"),Ralritor.Localisation.LocalisedText("networkerror_failedtofindserver_message"));
 		}
+	}
+
+	// The shoulder buttons cycle the match settings presets.
+	public override void SelectContextRBbutton(Player player)
+	{
+		if (CanEditSettings)
+			_settingsSelection.NextSetting();
+	}
+
+	public override void SelectContextLBbutton(Player player)
+	{
+		if (CanEditSettings)
+			_settingsSelection.PreviousSetting();
 	}
 
 	private void StartOnlineGame(bool isPrivate)

@@ -118,9 +118,9 @@ public class GameLoadAdditive : MonoBehaviour
 
         yield return new WaitForEndOfFrame();
 
-        // Single player gets the local gameplay manager; every other network state gets the
+        // Local play (OFFLINE) gets the local gameplay manager; every other network state gets the
         // networked one.
-        if (ManualSingleton<NetworkManager>.Instance.CurrentNetworkState == NetworkManager.NetworkState.SINGLE_PLAYER)
+        if (ManualSingleton<NetworkManager>.Instance.CurrentNetworkState == NetworkManager.NetworkState.OFFLINE)
         {
             gameObject.AddComponent<MultiplayerGameplayManager>();
         }

@@ -60,7 +60,7 @@ public class GeneralDialog : BaseDialog
         return dialog;
     }
 
-    public static GeneralDialog ShowMessageDialog(string Header, string Message, BaseDialog.InputEvent OnConfirm, string ConfirmText)
+    public static GeneralDialog ShowMessageDialog(string Header, string Message, BaseDialog.InputEvent OnConfirm, string ConfirmText = null)
     {
         return ShowDialog(Header, Message, DialogTypes.Notification, OnConfirm, ConfirmText);
     }
@@ -70,7 +70,7 @@ public class GeneralDialog : BaseDialog
         return ShowDialog(Header, Message, DialogTypes.Confirmation, OnConfirm, ConfirmText, OnCancel, CancelText);
     }
 
-    public static GeneralDialog ShowWarningDialog(string Header, string Message, BaseDialog.InputEvent OnConfirm, string ConfirmText, BaseDialog.InputEvent OnCancel, string CancelText)
+    public static GeneralDialog ShowWarningDialog(string Header, string Message, BaseDialog.InputEvent OnConfirm = null, string ConfirmText = null, BaseDialog.InputEvent OnCancel = null, string CancelText = null)
     {
         return ShowDialog(Header, Message, DialogTypes.Warning, OnConfirm, ConfirmText, OnCancel, CancelText);
     }

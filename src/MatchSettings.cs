@@ -25,7 +25,7 @@ public class MatchSettings
 
     public bool ShowRuleItemContents;
 
-    public Race.Track RaceTrackType = Race.Track.Default;
+    public Race.Track RaceTrackType = Race.Track.Forward;
 
 
     /// <summary>

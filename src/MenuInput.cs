@@ -56,6 +56,11 @@ public class MenuInput : MonoBehaviour {
 		bool contextY = Ralritor.InputManager.Instance.GetButtonDown("ContextY", Player.DeviceNumber);
 
 		ProcessInputs(HInput, VInput, Select, Deselect, contextX, contextY);
+
+		if (Ralritor.InputManager.Instance.GetButtonDown("ContextRB", Player.DeviceNumber))
+			MenuItemSelectBase.Instance.SelectContextRBbutton(Player);
+		if (Ralritor.InputManager.Instance.GetButtonDown("ContextLB", Player.DeviceNumber))
+			MenuItemSelectBase.Instance.SelectContextLBbutton(Player);
 	}
 
 	protected void ProcessInputs(float HInput, float VInput, bool Select, bool Deselect, bool contextX, bool contextY)

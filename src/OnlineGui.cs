@@ -26,8 +26,8 @@ public class OnlineGui : MonoBehaviour {
 
         private void updateUI() {
                 // The lobby display needs network services, an active lobby and a network state
-                // other than None; otherwise it is hidden.
-                if (Environment.NetworkServices != null && Environment.NetworkServices.IsInLobby && ManualSingleton<NetworkManager>.Instance.CurrentNetworkState != NetworkManager.NetworkState.None) {
+                // other than OFFLINE; otherwise it is hidden.
+                if (Environment.NetworkServices != null && Environment.NetworkServices.IsInLobby && ManualSingleton<NetworkManager>.Instance.CurrentNetworkState != NetworkManager.NetworkState.OFFLINE) {
                         _lobbyTypeDisplay.gameObject.SetActive(true);
 
                         // Any lobby type other than Public shows the private label.

@@ -19,7 +19,13 @@ public static class Program
 		}
 
 		GameObject boot = BootScene.Build();
-		boot.GetComponent<StateMachine>().OnStateChangedEvent += (machine, state) => Console.WriteLine("[State] " + state);
+		boot.GetComponent<StateMachine>().OnStateChangedEvent += (machine, state) =>
+		{
+			Console.WriteLine("[State] " + state);
+			if (state == "MainMenu" && Config.Exists())
+				Console.WriteLine("[Loaded] " + Config.Instance + ", language " + Ralritor.Localisation.Instance.CurrentLanguage
+					+ ", AudioBank loaded " + SoundManager.Instance.GetEventBankRefCount("AudioBank") + "x");
+		};
 
 		int frame = 0;
 		while (frame < frames && !EngineHost.QuitRequested)

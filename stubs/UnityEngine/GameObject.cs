@@ -1,5 +1,6 @@
 // Engine stand-in (UnityEngine replacement for running the game on .NET): game objects (components, activation, tags).
 using System;
+using System.Reflection;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -113,6 +114,10 @@ namespace UnityEngine
 		internal Component AttachComponent(Type type)
 		{
 			var c = (Component)Activator.CreateInstance(type, true);
+			if (c is MonoBehaviour)
+			{
+				FillSerializedDefaults(c, 0);
+			}
 			c.m_GameObject = this;
 			m_Components.Add(c);
 			if (c is MonoBehaviour mb)
@@ -120,6 +125,46 @@ namespace UnityEngine
 				EngineHost.Register(mb);
 			}
 			return c;
+		}
+
+		// What Unity's serializer gives a new script: serialized strings, arrays, lists and [Serializable] classes
+		// of the game are never null.
+		static void FillSerializedDefaults(object target, int depth)
+		{
+			for (Type t = target.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+			{
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (f.IsInitOnly || f.IsNotSerialized || (!f.IsPublic && !f.IsDefined(typeof(SerializeField))) || f.GetValue(target) != null)
+					{
+						continue;
+					}
+					Type ft = f.FieldType;
+					object value = null;
+					if (ft == typeof(string))
+					{
+						value = "";
+					}
+					else if (ft.IsArray)
+					{
+						value = Array.CreateInstance(ft.GetElementType(), 0);
+					}
+					else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
+					{
+						value = Activator.CreateInstance(ft);
+					}
+					else if (depth < 7 && ft.IsClass && !ft.IsAbstract && ft.IsSerializable && !typeof(Object).IsAssignableFrom(ft)
+						&& !typeof(Delegate).IsAssignableFrom(ft) && ft.Assembly != typeof(object).Assembly && ft.GetConstructor(Type.EmptyTypes) != null)
+					{
+						value = Activator.CreateInstance(ft);
+						FillSerializedDefaults(value, depth + 1);
+					}
+					if (value != null)
+					{
+						f.SetValue(target, value);
+					}
+				}
+			}
 		}
 
 		internal Component GetComponent(Type type)

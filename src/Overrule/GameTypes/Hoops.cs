@@ -134,7 +134,7 @@ namespace Overrule.GameTypes
 
         public override BasePlayerStatus GetModifiedPlayerStatus()
         {
-            return new BasePlayerStatus(false, false, true, this.ball.MovementModifier);
+            return new BasePlayerStatus(false, false, true, this.ball.MovementModifier, 1f, this.OnHolderRanged);
         }
 
         private void OnHolderRanged(PlayerCharacter playerCharacter)

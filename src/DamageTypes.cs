@@ -1,0 +1,8 @@
+/// <summary>
+/// How a hit was dealt; sent over the network as its int value.
+/// </summary>
+public enum DamageTypes
+{
+	Melee,
+	Projectile
+}
