@@ -73,6 +73,7 @@ namespace Ralritor
 
 					// If we're here, either we've not specified a valid language
 					// or we didn't find it ... so let's nuke the current language
+					_currentLanguage = string.Empty;
 					_languageData.Clear();
 					_keyVariantCounters.Clear();
 				}
