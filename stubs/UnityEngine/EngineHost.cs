@@ -90,11 +90,15 @@ namespace UnityEngine
 
 		public static void Reset()
 		{
-			foreach (GameObject go in s_GameObjects.ToArray())
+			// Repeated, since OnDisable/OnDestroy may create objects (e.g. a singleton) while the world is torn down.
+			for (int pass = 0; pass < 10 && s_GameObjects.Exists(go => !go.m_Destroyed); pass++)
 			{
-				if (!go.m_Destroyed && (object)go.transform.m_Parent == null)
+				foreach (GameObject go in s_GameObjects.ToArray())
 				{
-					DestroyGameObject(go);
+					if (!go.m_Destroyed && (object)go.transform.m_Parent == null)
+					{
+						DestroyGameObject(go);
+					}
 				}
 			}
 			s_GameObjects.Clear();

@@ -187,7 +187,6 @@ namespace Ralritor.Overruled.SettingsMenu
                 {
                     SoundManager.Instance.Play("MenuForward");
                     SaveSounds();
-                    GameStateManager.Instance.StateMachine.TriggerEvent("Back");
 
                 }
                 else if (InputManager.Instance.GetButtonDown("Cancel"))
@@ -195,7 +194,6 @@ namespace Ralritor.Overruled.SettingsMenu
                     // Restores the volumes from the last SaveSounds without writing anything to
                     // Settings.
                     RevertSounds();
-                    GameStateManager.Instance.StateMachine.TriggerEvent("Back");
                 }
             }
             else
