@@ -17,11 +17,11 @@ public static class BootScene
 		new[] { "CharacterSelect", "CharacterSelect", "LevelSelect>LevelSelect", "Quit>MainMenu", "InviteAccepted>Lobby" },
 		new[] { "Lobby", null, "LevelSelect>LevelSelect", "Quit>MainMenu", "InviteAccepted>Lobby" },
 		new[] { "LevelSelect", "LevelSelect", "StartGame>Game", "Back>CharacterSelect", "CharacterSelect>CharacterSelect" },
-		new[] { "Game", "Game", "MatchEnded>Results", "ForceQuit>MainMenu", "Back>MainMenu" },
+		new[] { "Game", "Game", "MatchEnded>Results", "ForceQuit>MainMenu" },
 		new[] { "Results", "Results", "Rematch>CharacterSelect", "Quit>MainMenu", "ForceQuit>MainMenu" },
 		new[] { "SPCharacterSelect", "SPCharacterSelect", "LevelSelect>SPLevelSelect", "Quit>MainMenu" },
 		new[] { "SPLevelSelect", "SPLevelSelect", "StartGame>GameSinglePlayer", "Back>SPCharacterSelect" },
-		new[] { "GameSinglePlayer", "GameSinglePlayer", "MatchEnded>SPResults", "ForceQuit>MainMenu", "Back>MainMenu", "Restart>GameSinglePlayer" },
+		new[] { "GameSinglePlayer", "GameSinglePlayer", "MatchEnded>SPResults", "ForceQuit>MainMenu", "Restart>GameSinglePlayer" },
 		new[] { "SPResults", "SPResults", "LevelSelect>SPLevelSelect", "CharacterSelect>SPCharacterSelect", "Restart>GameSinglePlayer", "Quit>MainMenu" },
 	};
 

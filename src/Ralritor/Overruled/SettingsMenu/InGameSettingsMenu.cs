@@ -187,6 +187,7 @@ namespace Ralritor.Overruled.SettingsMenu
                 {
                     SoundManager.Instance.Play("MenuForward");
                     SaveSounds();
+                    GameStateManager.Instance.StateMachine.TriggerEvent("Back");
 
                 }
                 else if (InputManager.Instance.GetButtonDown("Cancel"))
@@ -194,6 +195,7 @@ namespace Ralritor.Overruled.SettingsMenu
                     // Restores the volumes from the last SaveSounds without writing anything to
                     // Settings.
                     RevertSounds();
+                    GameStateManager.Instance.StateMachine.TriggerEvent("Back");
                 }
             }
             else
