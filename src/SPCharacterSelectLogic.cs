@@ -192,7 +192,7 @@ public class SPCharacterSelectLogic : MenuItemSelectBase
 		string header = Localisation.LocalisedText("characterselect_exitpopup_title");
 		string warning = Localisation.LocalisedText("characterselect_exitpopup_text");
 
-		QuitGameDialog dlg = QuitGameDialog.ShowDialog(warning, header, QuitGameDialog.iconSprites.confirm, QuitGameDialog.exitOptions.both, true);
+		QuitGameDialog dlg = QuitGameDialog.ShowDialog(header, warning, QuitGameDialog.iconSprites.confirm, QuitGameDialog.exitOptions.both, true);
 		// Only confirming leaves; the players are cleared before the outgoing transition begins.
 		dlg.ConfirmInputEvent += ConfirmBackToMainMenuEvent;
 	}
