@@ -196,19 +196,16 @@ public class RuleChangeUI : MonoBehaviour
 		.setUseEstimatedTime(true);
 
 		LeanTween.moveLocal(_overruledDiagnolStripe1.gameObject, Vector3.zero, EFFECTS_TIME)
-		.setDestroyOnComplete(true)
 		.setDelay(DIAGNOL2_DELAY)
 		.setUseEstimatedTime(true);
 
 		// When stripe 2 finishes, every registered animation object is hidden.
 		LeanTween.moveLocal(_overruledDiagnolStripe2.gameObject, Vector3.zero, EFFECTS_TIME)
 		.setOnComplete(DestroyAllChangeEmUpAnims)
-		.setDestroyOnComplete(true)
 		.setDelay(DIAGNOL2_DELAY)
 		.setUseEstimatedTime(true);
 
 		LeanTween.moveLocal(_overruledText.gameObject, Vector3.zero, animTime)
-		.setDestroyOnComplete(true)
 		.setUseEstimatedTime(true);
 	}
 
@@ -340,19 +337,14 @@ public class RuleChangeUI : MonoBehaviour
 
 		// The stripes cross: stripe 1 goes to stripe 2's target and stripe 2 to stripe 1's.
 		LeanTween.moveLocal(_stripe1, nextPositionStripe2, TIME_ANIMTION_MOVE)
-			.setDestroyOnComplete(true)
 			.setUseEstimatedTime(true);
 		LeanTween.moveLocal(_stripe2, nextPositionStripe1, TIME_ANIMTION_MOVE)
-			.setDestroyOnComplete(true)
 			.setUseEstimatedTime(true);
 		LeanTween.moveLocal(_ruleTextMesh.gameObject,nextPositionStripe2, TIME_ANIMTION_DESTROY)
-			.setDestroyOnComplete(true)
 			.setUseEstimatedTime(true);
 		LeanTween.moveLocal(_littleStripe1,nextPositionLittleStripe1, TIME_ANIMTION_MOVE)
-			.setDestroyOnComplete(true)
 			.setUseEstimatedTime(true);
 		LeanTween.moveLocal(_littleStripe2,nextPositionLittleStripe2, TIME_ANIMTION_MOVE)
-			.setDestroyOnComplete(true)
 			.setUseEstimatedTime(true);
 	}
 

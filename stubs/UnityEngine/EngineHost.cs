@@ -32,6 +32,9 @@ namespace UnityEngine
 		// Raised once per frame after Update and coroutines, before LateUpdate.
 		public static event Action FrameUpdate;
 
+		// Raised after each FixedUpdate pass, where the engine sends trigger and collision messages.
+		public static event Action PhysicsStep;
+
 		// Every Debug line as printed (warnings and errors prefixed).
 		public static event Action<string> Log;
 
@@ -65,6 +68,14 @@ namespace UnityEngine
 				s_FixedAccumulator -= Time.FixedStep;
 				Time.deltaTime = Time.FixedStep;
 				SendToStarted("FixedUpdate");
+				try
+				{
+					PhysicsStep?.Invoke();
+				}
+				catch (Exception e)
+				{
+					Debug.LogExceptionInternal(e);
+				}
 			}
 			Time.deltaTime = scaled;
 
@@ -105,6 +116,7 @@ namespace UnityEngine
 			s_SceneOrder.Clear();
 			s_Resources.Clear();
 			s_FixedAccumulator = 0f;
+			PhysicsStep = null;
 			Scheduler.Clear();
 			Resources.ClearCache();
 			Time.Reset();
