@@ -294,6 +294,7 @@ public class CharacterMovement : MonoBehaviour
         {
             _verticalVelocity = _verticalVelocity - (_movementSettings.Gravity * Time.deltaTime);
         }
+        ExternalForce = Vector3.zero;
 
         // Keeps a small downward pull while grounded so isGrounded stays true on the next Move.
         // Without it, fall speed would build up and the character would drop suddenly off ledges.
