@@ -96,8 +96,10 @@ public class DialogManager : ManualSingleton<DialogManager>
 	/// <summary>
 	/// Only the top dialog gets input, and not on the frame it was opened: UpdateInput first, then
 	/// Vertical (repeating while held) for the next/previous item, OK to confirm, Cancel to cancel.
+	/// Runs after every Update, so the screens below still see the dialog open on the frame of the
+	/// press that closes it.
 	/// </summary>
-	void Update()
+	void LateUpdate()
 	{
 		RemoveDestroyed();
 		if (_dialogs.Count == 0)
