@@ -159,6 +159,9 @@ public class MatchSettings
                     else if (GameTypeHandles[i] == Domination.GameTypeHandle) {
                         _gameTypes[i] = new Domination();
                     }
+                    else if (GameTypeHandles[i] == Deathmatch.GameTypeHandle) {
+                        _gameTypes[i] = new Deathmatch();
+                    }
                 }
             }
 
@@ -224,6 +227,10 @@ public class MatchSettings
         else if (handle == Domination.GameTypeHandle)
         {
             return new Domination();
+        }
+        else if (handle == Deathmatch.GameTypeHandle)
+        {
+            return new Deathmatch();
         }
         else return null;
     }

@@ -16,5 +16,6 @@ public enum MatchStatistic
 	stat_hoops_points,
 	stat_headhunter_points,
 	stat_race_points,
-	stat_domination_points
+	stat_domination_points,
+	stat_deathmatch_points
 }

@@ -245,6 +245,30 @@ public class GameTypeTests : EngineTest
 	}
 
 	[Fact]
+	public void DeathmatchKillScoresTheKillerAndASelfBlastKillCostsAPoint()
+	{
+		PlayerCharacter[] pc = Start(2, "Deathmatch");
+		Assert.IsType<Overrule.GameTypes.Deathmatch>(Manager.CurrentGameType);
+		Punch(0, pc[1], 1.6f);
+		Assert.Equal(new[] { 0, 0 }, Scores(pc));
+		Punch(0, pc[1], 1.6f);
+		Assert.False(pc[1].HasHealth);
+		Assert.Equal(new[] { 5, 0 }, Scores(pc));
+
+		Until(() => pc[1].HasHealth && !pc[1].InRespawn, 400);
+		Punch(1, pc[0], 1.6f);
+		Punch(1, pc[0], 0.1f);
+		Assert.Equal(15f, pc[0].Health);
+		pc[1].SetPlayerPosition(pc[0].transform.position + Vector3.right);
+		Tap(0, InputControlType.Action4);
+		Seconds(0.5f);
+		Assert.False(pc[0].HasHealth);
+		Assert.True(pc[1].HasHealth);
+		Assert.Equal(new[] { 0, 0 }, Scores(pc));
+		NoExceptions();
+	}
+
+	[Fact]
 	public void TeamGameAwardsTheWholeTeam()
 	{
 		PlayerCharacter[] pc = Start(4);
