@@ -103,14 +103,14 @@ public static class CampaignScenes
 	static LevelSelectPlayerIcon Stamp(GameObject parent, string name)
 	{
 		GameObject go = SceneBuilder.Child(parent, name, false);
-		return Auto<LevelSelectPlayerIcon>(go, "_characterPlayerNumber", Text(go, "Number").gameObject);
+		return Auto<LevelSelectPlayerIcon>(go, "_characterPlayerNumber", LocalMatchScenes.Text(go, "Number").gameObject);
 	}
 
 	static void Game()
 	{
 		GameObject root = new GameObject("GameSinglePlayer");
 		GameObject card = SceneBuilder.Child(root, "CountdownCard", false);
-		Text(card, "Number", "3");
+		LocalMatchScenes.Text(card, "Number", "3");
 		Auto<SinglePlayerGameLoadAdditive>(root, "countdownCard", card);
 
 		GameObject ui = new GameObject("GameplayUI");
@@ -121,11 +121,11 @@ public static class CampaignScenes
 		for (int i = 0; i < displays.Length; i++)
 		{
 			GameObject display = SceneBuilder.Child(ui, "P" + (i + 1));
-			displays[i] = Auto<CharacterDisplay>(display, "_scoreTextMesh", Text(display, "Score", "0"));
+			displays[i] = Auto<CharacterDisplay>(display, "_scoreTextMesh", LocalMatchScenes.Text(display, "Score", "0"));
 		}
 		GameObject rules = SceneBuilder.Child(ui, "RuleChanges");
 		Auto<GameplayUI>(ui, "_characterDisplays", displays, "_endGameCountdownNumbers", numbers,
-			"_ruleChanges", Auto<RuleChangeUI>(rules, "_ruleTextMesh", Text(rules, "RuleText").gameObject));
+			"_ruleChanges", Auto<RuleChangeUI>(rules, "_ruleTextMesh", LocalMatchScenes.Text(rules, "RuleText").gameObject));
 
 		GameObject timers = new GameObject("GameplayTimers");
 		Auto<GameplayTimers>(timers, "_doubleJumpDisabledTimer", timers.AddComponent<CountdownTimer>(),
@@ -241,16 +241,6 @@ public static class CampaignScenes
 	{
 		go.transform.parent = parent.transform;
 		return go;
-	}
-
-	public static TextMesh Text(GameObject parent, string name, string text = "")
-	{
-		GameObject go = new GameObject(name);
-		go.transform.parent = parent.transform;
-		go.AddComponent<MeshRenderer>();
-		TextMesh mesh = go.AddComponent<TextMesh>();
-		mesh.text = text;
-		return mesh;
 	}
 
 	// The blank filler

@@ -184,11 +184,13 @@ public static class LocalMatchScenes
 	#endregion
 
 	#region Scenes
+	// Each scene's "more" adds to the built scene (under its root) what the online scene holds more.
+
 	/// <summary>
 	/// Character select: four player boxes, the ready bar and countdown, the screen furniture and
 	/// the match settings editor with its three tabs.
 	/// </summary>
-	public static void RegisterCharacterSelect()
+	public static void RegisterCharacterSelect(System.Action<GameObject> more = null)
 	{
 		EngineHost.RegisterScene("CharacterSelect", () =>
 		{
@@ -216,6 +218,7 @@ public static class LocalMatchScenes
 				"_characterAvatarProgressIcons", progressIcons, "_settingsSelection", MatchSettingEditor(root),
 				"InviteFriendsUI", Go("InviteFriendsUI", root), "GuestStatusUI", Go("GuestStatus", root), "_lobbyTypeLabel", Label(root, "LobbyType"),
 				"go_countdownObj", Text(root, "Countdown").gameObject, "endTimerText", "GO!");
+			more?.Invoke(root);
 		});
 	}
 
@@ -290,7 +293,7 @@ public static class LocalMatchScenes
 	/// Level select: a 2 by 3 grid of level cards (one more than the levels, so the last is
 	/// hidden), the vote countdown and the roulette points.
 	/// </summary>
-	public static void RegisterLevelSelect(float voteTime = 10f)
+	public static void RegisterLevelSelect(float voteTime = 10f, System.Action<GameObject> more = null)
 	{
 		EngineHost.RegisterScene("LevelSelect", () =>
 		{
@@ -311,6 +314,7 @@ public static class LocalMatchScenes
 				"_randomSelect2points", points("Random2", 2), "_randomSelect3points", points("Random3", 3), "_randomSelect4points", points("Random4", 4),
 				"_inputDescription", Go("InputDescription", root), "_randomArrow", Go("RandomArrow", root, false),
 				"timerObj", Text(root, "Timer").gameObject, "timeLeft", voteTime);
+			more?.Invoke(root);
 		});
 	}
 
@@ -331,7 +335,7 @@ public static class LocalMatchScenes
 	/// The game scene: the loading screen with GameLoadAdditive, the HUD (GameplayUI with the match
 	/// status, the rule change animation and four player displays) and the ability timers.
 	/// </summary>
-	public static void RegisterGame()
+	public static void RegisterGame(System.Action<GameObject> more = null)
 	{
 		EngineHost.RegisterScene("Game", () =>
 		{
@@ -381,6 +385,7 @@ public static class LocalMatchScenes
 				"joypadControls", part("JoypadControls", false), "bothControls", part("BothControls", false), "keyboardContinue", part("KeyboardContinue", false),
 				"joypadContinue", part("JoypadContinue", false), "bothContinue", part("BothContinue", false), "continueOverlay", part("ContinueOverlay", false),
 				"countdownCard", card, "loadingOverlay", part("LoadingOverlay", true), "loadingAnim", part("LoadingAnim", true));
+			more?.Invoke(root);
 		});
 	}
 
