@@ -75,35 +75,6 @@ namespace UnityEngine
 			Encapsulate(other.max);
 		}
 
-		public Vector3 ClosestPoint(Vector3 point)
-		{
-			Vector3 lo = min, hi = max;
-			return new Vector3(Mathf.Clamp(point.x, lo.x, hi.x), Mathf.Clamp(point.y, lo.y, hi.y), Mathf.Clamp(point.z, lo.z, hi.z));
-		}
-
-		// Slab test; distance is along the ray from its origin (0 when the origin is inside).
-		public bool IntersectRay(Ray ray, out float distance)
-		{
-			Vector3 lo = min, hi = max, o = ray.origin, d = ray.direction;
-			float tMin = 0f, tMax = float.PositiveInfinity;
-			bool hit = Slab(o.x, d.x, lo.x, hi.x, ref tMin, ref tMax) && Slab(o.y, d.y, lo.y, hi.y, ref tMin, ref tMax)
-				&& Slab(o.z, d.z, lo.z, hi.z, ref tMin, ref tMax);
-			distance = hit ? tMin : 0f;
-			return hit;
-		}
-
-		private static bool Slab(float o, float d, float lo, float hi, ref float tMin, ref float tMax)
-		{
-			if (Math.Abs(d) < 1E-12f)
-			{
-				return o >= lo && o <= hi;
-			}
-			float t1 = (lo - o) / d, t2 = (hi - o) / d;
-			tMin = Math.Max(tMin, Math.Min(t1, t2));
-			tMax = Math.Min(tMax, Math.Max(t1, t2));
-			return tMin <= tMax;
-		}
-
 		public override string ToString()
 		{
 			return string.Format("Center: {0}, Extents: {1}", _center, _extents);

@@ -34,11 +34,6 @@ namespace UnityEngine
 			return _axes.TryGetValue(axisName, out v) ? v : 0f;
 		}
 
-		public static float GetAxisRaw(string axisName)
-		{
-			return GetAxis(axisName);
-		}
-
 		// Characters typed during this frame ('\b' for backspace, '\n' for return).
 		public static string inputString
 		{

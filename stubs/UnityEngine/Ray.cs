@@ -23,10 +23,5 @@ namespace UnityEngine
 			get { return _direction; }
 			set { _direction = value.normalized; }
 		}
-
-		public Vector3 GetPoint(float distance)
-		{
-			return _origin + _direction * distance;
-		}
 	}
 }

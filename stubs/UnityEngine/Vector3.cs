@@ -121,16 +121,6 @@ namespace UnityEngine
 			return inDirection - 2f * Dot(inNormal, inDirection) * inNormal;
 		}
 
-		public static Vector3 Project(Vector3 v, Vector3 onNormal)
-		{
-			float sq = Dot(onNormal, onNormal);
-			if (sq < Mathf.Epsilon)
-			{
-				return zero;
-			}
-			return onNormal * (Dot(v, onNormal) / sq);
-		}
-
 		public static float Angle(Vector3 from, Vector3 to)
 		{
 			float d = Mathf.Clamp(Dot(from.normalized, to.normalized), -1f, 1f);
