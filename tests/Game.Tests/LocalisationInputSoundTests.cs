@@ -251,7 +251,7 @@ public class LocalisationInputSoundTests : EngineTest
 		Assert.Null(Object.FindObjectOfType<PauseGameDialog>());
 		Assert.Equal(0.5f, Playing("MenuMusic").volume, 5);
 		Assert.Equal(1f, Time.timeScale);
-		Assert.Empty(_log.Where(l => l.StartsWith("Exception")));
+		Assert.DoesNotContain(_log, l => l.StartsWith("Exception"));
 	}
 
 	[Fact]
