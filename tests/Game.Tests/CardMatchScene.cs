@@ -82,24 +82,13 @@ public static class CardMatchScene
 			throw new TimeoutException("Not reached in " + maxFrames + " frames:\n" + string.Join("\n", Log));
 	}
 
-	public static void Frames(int count)
-	{
-		for (int i = 0; i < count; i++)
-			EngineHost.Step(1f / 60f);
-	}
-
-	public static void Seconds(float seconds)
-	{
-		Frames(Mathf.CeilToInt(seconds * 60f) + 1);
-	}
-
 	/// <summary>A press and release of one pad control over two frames.</summary>
 	public static void Tap(int player, InputControlType control)
 	{
 		Pads[player].SetControl(control, 1f);
-		Frames(1);
+		EngineTest.Frames(1);
 		Pads[player].SetControl(control, 0f);
-		Frames(1);
+		EngineTest.Frames(1);
 	}
 
 	/// <summary>What a pickup hands over.</summary>
@@ -123,9 +112,9 @@ public static class CardMatchScene
 		PlayerCharacter pc = Manager.GetPlayerCharacter(PlayerManager.Instance.PlayerFromInputDeviceNumber(Pads[attacker].SortOrder));
 		victim.SetPlayerPosition(pc.transform.position + Vector3.right);
 		Pads[attacker].SetControl(InputControlType.Action3, 1f);
-		Seconds(hold);
+		EngineTest.Seconds(hold);
 		Pads[attacker].SetControl(InputControlType.Action3, 0f);
-		Seconds(0.6f);
+		EngineTest.Seconds(0.6f);
 	}
 
 	/// <summary>Trigger contact as the engine reports it: enter now, stay each physics step.</summary>
