@@ -240,6 +240,11 @@ public class CharacterMovement : MonoBehaviour
     {
         // Grounded state is read before the move, so it reflects the previous Move call.
         checkCollisions();
+        // Carries the character by how far its point on the platform moved since the last frame.
+        if (activePlatform != null)
+        {
+            _characterController.Move(activePlatform.TransformPoint(activeLocalPlatformPoint) - activeGlobalPlatformPoint);
+        }
         processMovement();
 
         if (activePlatform != null)
@@ -254,6 +259,10 @@ public class CharacterMovement : MonoBehaviour
 
     private void OnControllerColliderHit(ControllerColliderHit hit)
     {
+        if (hit.point.y < _characterController.bounds.center.y)
+        {
+            activePlatform = hit.collider.transform;
+        }
     }
 
     private void checkCollisions()
@@ -267,6 +276,7 @@ public class CharacterMovement : MonoBehaviour
         }
         else if (!_characterController.isGrounded && _grounded)
         {
+            activePlatform = null;
             characterGrounded(false);
 
         }

@@ -976,9 +976,10 @@ public class CharacterSelectLogic : MenuItemSelectBase
 			_settingsSelection.NextSetting();
 	}
 
+	// Online, LB belongs to the lobby type switch in ProcessInput.
 	public override void SelectContextLBbutton(Player player)
 	{
-		if (CanEditSettings)
+		if (ManualSingleton<NetworkManager>.Instance.CurrentNetworkState == NetworkManager.NetworkState.OFFLINE)
 			_settingsSelection.PreviousSetting();
 	}
 

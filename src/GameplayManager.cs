@@ -845,12 +845,6 @@ public class GameplayManager : ManualSingleton<GameplayManager>
 		return _matchTimer.timeRemaining;
 	}
 	
-	public float GetMatchLength()
-	{
-		if(_matchTimer == null) return Settings.MatchTime;
-		return _matchTimer.initialTime;
-	}
-	
 	public float GetGameTypeRemaining()
 	{
 		if(_gameTypeTimer == null) return 0f;

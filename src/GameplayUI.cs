@@ -166,7 +166,7 @@ public class GameplayUI : MonoBehaviour {
             _matchTimeText.text = GameplayManager.Instance.GetPrettyMatchTime();
             // The rotor sweeps from -90 degrees at full time to 90 degrees when the clock runs
             // out.
-            float rotorZ = Mathf.Lerp(-90f, 90f, 1f - (GameplayManager.Instance.GetMatchTime() / GameplayManager.Instance.GetMatchLength()));
+            float rotorZ = Mathf.Lerp(-90f, 90f, 1f - (GameplayManager.Instance.GetMatchTime() / GameplayManager.Instance.Settings.MatchTime));
             _matchTimeRotor.eulerAngles = new Vector3(0, 0, rotorZ);  
         }
 

@@ -134,6 +134,7 @@ public static class BootScene
 		GameObject overlay = new GameObject("FadeOverlay");
 		overlay.transform.parent = splash.transform;
 		SpriteRenderer fade = overlay.AddComponent<SpriteRenderer>();
+		fade.color = new Color(0, 0, 0, 0);
 		return SceneBuilder.Add<SplashScreenAnimation>(splash,
 			"team17SplashObject", movie, "ralritorSplashObject", logoRoot,
 			"ralritorSplashLogoObject", logo, "ralritorSplashSplatsObject", splats, "_fadeOverlay", fade);

@@ -66,6 +66,11 @@ namespace Steamworks
 				response = 1;
 			}
 			SteamAPI.Post(new LobbyEnter_t { m_ulSteamIDLobby = steamIDLobby.m_SteamID, m_EChatRoomEnterResponse = response });
+			// The lobby's data arrives with the entry.
+			if (response == 1)
+			{
+				SteamAPI.Post(new LobbyDataUpdate_t { m_ulSteamIDLobby = steamIDLobby.m_SteamID });
+			}
 		}
 
 		// A lobby is gone once its last member has left; ownership passes to the next member.
@@ -166,6 +171,7 @@ namespace Steamworks
 				lobby.ServerIP = unGameServerIP;
 				lobby.ServerPort = unGameServerPort;
 				lobby.ServerId = steamIDGameServer;
+				SteamAPI.Post(new LobbyDataUpdate_t { m_ulSteamIDLobby = lobby.Id.m_SteamID });
 			}
 		}
 

@@ -223,7 +223,7 @@ public static class CampaignScenes
 		go.tag = "Player";
 		go.SetActive(false);
 		go.AddComponent<CharacterController>();
-		Auto<CharacterMovement>(go);
+		Auto<CharacterMovement>(go, "activePlatform", null);
 		Auto<CharacterCombat>(go, "_combatLayersToIgnore", (LayerMask)(~0));
 		go.AddComponent<T>();
 		go.SetActive(true);

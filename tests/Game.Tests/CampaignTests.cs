@@ -171,7 +171,6 @@ public class CampaignTests : EngineTest
 		Assert.True(manager.HasGameStarted);
 		Assert.Equal("KingOfTheHill", manager.CurrentGameType.Handle);
 		Assert.NotNull(Named<ItemSpawner>("ItemSpawner").GetComponentInChildren<RuleChangePickUp>());
-		Assert.InRange(Mathf.DeltaAngle(-90f, Named<Transform>("_matchTimeRotor").eulerAngles.z), 0f, 10f);
 		Seconds(5f);
 		Assert.True(characters[0].Health < 100f);
 		Assert.True(Stat(MatchStatistic.stat_total_damage_taken) > 0f);

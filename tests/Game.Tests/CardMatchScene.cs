@@ -241,7 +241,7 @@ public static class CardMatchScene
 		{
 			go.tag = "Player";
 			go.AddComponent<CharacterController>();
-			Add<CharacterMovement>(go);
+			Add<CharacterMovement>(go, "activePlatform", null);
 			Add<CharacterCombat>(go, "_combatLayersToIgnore", (LayerMask)1);
 			Add<PlayerCharacter>(go);
 		});

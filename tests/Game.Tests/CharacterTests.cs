@@ -271,22 +271,24 @@ public class CharacterTests : EngineTest
 	}
 
 	[Fact]
-	public void AMovingPlatformCarriesACharacterDown()
+	public void AMovingPlatformCarriesACharacterUpAndSideways()
 	{
 		PlayerCharacter p1 = Start(level =>
 		{
 			GameObject lift = MatchScene.Box(level, "Lift", new Vector3(-4f, 1.75f, 0f), new Vector3(3f, 0.5f, 2f), MatchScene.LevelLayer);
 			SceneBuilder.Add<MovingPlatform>(lift, "_waypoints", new[]
 			{
-				new MovingPlatform.Waypoint { position = new Vector3(-4f, 0.75f, 0f), duration = 1f, movementType = LeanTweenType.linear },
-				new MovingPlatform.Waypoint { position = new Vector3(-4f, 1.75f, 0f), duration = 1f, delay = 5f, movementType = LeanTweenType.linear },
+				new MovingPlatform.Waypoint { position = new Vector3(-4f, 3.75f, 0f), duration = 1f, delay = 0.5f, movementType = LeanTweenType.linear },
+				new MovingPlatform.Waypoint { position = new Vector3(-8f, 3.75f, 0f), duration = 1f, delay = 0.5f, movementType = LeanTweenType.linear },
 			});
 		})[0];
 		Place(p1, -4f, 2f);
-		Seconds(0.5f);
-		Assert.InRange(Y(p1), 1.4f, 1.6f);
-		Seconds(1f);
-		Assert.Equal(1f, Y(p1), 2);
+		Seconds(1.7f);
+		Assert.Equal(4f, Y(p1), 1);
+		Assert.Equal(-4f, X(p1), 1);
+		Seconds(1.5f);
+		Assert.Equal(-8f, X(p1), 1);
+		Assert.Equal(4f, Y(p1), 1);
 		Assert.True(p1.IsGrounded);
 	}
 

@@ -245,13 +245,15 @@ public class GameTypeTests : EngineTest
 	}
 
 	[Fact]
-	public void DeathmatchKillScoresTheKillerAndASelfBlastKillCostsAPoint()
+	public void DeathmatchKillToTheLastPointScoresTheKillerAndASelfBlastKillCostsAPoint()
 	{
 		PlayerCharacter[] pc = Start(2, "Deathmatch");
 		Assert.IsType<Overrule.GameTypes.Deathmatch>(Manager.CurrentGameType);
-		Punch(0, pc[1], 1.6f);
+		for (int i = 0; i < 4; i++)
+			Punch(0, pc[1], 0.1f);
+		Assert.Equal(20f, pc[1].Health);
 		Assert.Equal(new[] { 0, 0 }, Scores(pc));
-		Punch(0, pc[1], 1.6f);
+		Punch(0, pc[1], 0.1f);
 		Assert.False(pc[1].HasHealth);
 		Assert.Equal(new[] { 5, 0 }, Scores(pc));
 

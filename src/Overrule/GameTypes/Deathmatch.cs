@@ -48,12 +48,11 @@ namespace Overrule.GameTypes
         }
 
         /// <summary>
-        /// Health below the damage counts as lethal. Health exactly equal to the damage does not
-        /// score here, unlike HeadHunter.
+        /// Damage that takes the last of the receiver's health is lethal and scores.
         /// </summary>
         private void player_OnDamage(PlayerCharacter dmgDealer, PlayerCharacter dmgReceiver, float damageAmount, DamageTypes damageType)
         {
-            if (dmgReceiver.Health < damageAmount)
+            if (dmgReceiver.Health <= damageAmount)
             {
                 if (dmgDealer == dmgReceiver)
                 {
