@@ -169,11 +169,6 @@ namespace UnityEngine
 			Input.HostSetKey(key, down);
 		}
 
-		public static void SetAxis(string name, float value)
-		{
-			Input.HostSetAxis(name, value);
-		}
-
 		public static void SetInputString(string s)
 		{
 			Input.HostSetString(s);

@@ -227,18 +227,6 @@ namespace UnityEngine
 			}
 		}
 
-		public void SendMessage(string methodName, object value = null)
-		{
-			object[] args = value == null ? new object[0] : new[] { value };
-			foreach (Component c in m_Components.ToArray())
-			{
-				if (c is MonoBehaviour mb && !mb.m_Destroyed)
-				{
-					Messages.Send(mb, methodName, args);
-				}
-			}
-		}
-
 		// Sends Awake/OnEnable/OnDisable to the behaviours of this object and its children as their active state now asks.
 		internal void RefreshActiveState()
 		{

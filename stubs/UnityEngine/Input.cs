@@ -1,4 +1,4 @@
-// Engine stand-in (UnityEngine replacement for running the game on .NET): keyboard and axis input set by the host.
+// Engine stand-in (UnityEngine replacement for running the game on .NET): keyboard input and typed text set by the host.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -8,8 +8,6 @@ namespace UnityEngine
 		private static readonly HashSet<KeyCode> _pending = new HashSet<KeyCode>();
 		private static readonly HashSet<KeyCode> _held = new HashSet<KeyCode>();
 		private static readonly HashSet<KeyCode> _down = new HashSet<KeyCode>();
-		private static readonly HashSet<KeyCode> _up = new HashSet<KeyCode>();
-		private static readonly Dictionary<string, float> _axes = new Dictionary<string, float>();
 		private static string _pendingString = string.Empty;
 		private static string _inputString = string.Empty;
 
@@ -21,17 +19,6 @@ namespace UnityEngine
 		public static bool GetKeyDown(KeyCode key)
 		{
 			return _down.Contains(key);
-		}
-
-		public static bool GetKeyUp(KeyCode key)
-		{
-			return _up.Contains(key);
-		}
-
-		public static float GetAxis(string axisName)
-		{
-			float v;
-			return _axes.TryGetValue(axisName, out v) ? v : 0f;
 		}
 
 		// Characters typed during this frame ('\b' for backspace, '\n' for return).
@@ -53,11 +40,6 @@ namespace UnityEngine
 			}
 		}
 
-		internal static void HostSetAxis(string name, float value)
-		{
-			_axes[name] = value;
-		}
-
 		internal static void HostSetString(string s)
 		{
 			_pendingString = s ?? string.Empty;
@@ -66,19 +48,11 @@ namespace UnityEngine
 		internal static void HostBeginFrame()
 		{
 			_down.Clear();
-			_up.Clear();
 			foreach (KeyCode k in _pending)
 			{
 				if (!_held.Contains(k))
 				{
 					_down.Add(k);
-				}
-			}
-			foreach (KeyCode k in _held)
-			{
-				if (!_pending.Contains(k))
-				{
-					_up.Add(k);
 				}
 			}
 			_held.Clear();
@@ -92,8 +66,6 @@ namespace UnityEngine
 			_pending.Clear();
 			_held.Clear();
 			_down.Clear();
-			_up.Clear();
-			_axes.Clear();
 			_pendingString = string.Empty;
 			_inputString = string.Empty;
 		}

@@ -278,13 +278,11 @@ namespace UnityEngine
 	public static class Physics
 	{
 		private static readonly Dictionary<object, HashSet<object>> _ignoredPairs = new Dictionary<object, HashSet<object>>(ReferenceEqualityComparer.Instance);
-		private static readonly int[] _ignoredLayers = new int[32];
 
-		// Called by EngineHost.Reset: forgets every ignored pair and layer.
+		// Called by EngineHost.Reset: forgets every ignored pair.
 		internal static void Reset()
 		{
 			_ignoredPairs.Clear();
-			Array.Clear(_ignoredLayers, 0, _ignoredLayers.Length);
 		}
 
 		// Every enabled collider on an active object.
@@ -332,23 +330,10 @@ namespace UnityEngine
 			return _ignoredPairs.TryGetValue(a, out set) && set.Contains(b);
 		}
 
-		public static void IgnoreLayerCollision(int layer1, int layer2, bool ignoreLayers = true)
-		{
-			if (ignoreLayers)
-			{
-				_ignoredLayers[layer1] |= 1 << layer2;
-				_ignoredLayers[layer2] |= 1 << layer1;
-			}
-			else
-			{
-				_ignoredLayers[layer1] &= ~(1 << layer2);
-				_ignoredLayers[layer2] &= ~(1 << layer1);
-			}
-		}
-
+		// Every layer collides with every other, as nothing turns a pair off.
 		public static bool GetIgnoreLayerCollision(int layer1, int layer2)
 		{
-			return (_ignoredLayers[layer1] & (1 << layer2)) != 0;
+			return false;
 		}
 
 		// The nearest collider in the mask whose world box the ray enters within distance; a

@@ -45,18 +45,5 @@ namespace UnityEngine
 		{
 			return GetDistanceToPoint(point) > 0f;
 		}
-
-		public bool Raycast(Ray ray, out float enter)
-		{
-			float vdot = Vector3.Dot(ray.direction, _normal);
-			float ndot = -Vector3.Dot(ray.origin, _normal) - _distance;
-			if (Mathf.Approximately(vdot, 0f))
-			{
-				enter = 0f;
-				return false;
-			}
-			enter = ndot / vdot;
-			return enter > 0f;
-		}
 	}
 }

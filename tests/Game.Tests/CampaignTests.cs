@@ -184,13 +184,13 @@ public class CampaignTests : EngineTest
 		Seconds(7f);
 		PlayerCharacter player = GameplayManager.Instance.PlayerCharacters[0];
 		Collider body = player.GetComponent<CharacterController>();
-		Object.FindObjectOfType<RuleChangePickUp>().gameObject.SendMessage("OnTriggerStay", body);
+		Send(Object.FindObjectOfType<RuleChangePickUp>().gameObject, "OnTriggerStay", body);
 		Press(KeyCode.RightShift);
 		Seconds(3f);
 		Assert.Equal(1f, Stat(MatchStatistic.stat_cards_played));
 		Assert.Equal(10, GameplayManager.Instance.PointValue);
 
-		Object.FindObjectOfType<Hill>().gameObject.SendMessage("OnTriggerEnter", body);
+		Send(Object.FindObjectOfType<Hill>().gameObject, "OnTriggerEnter", body);
 		for (int i = 0; i < 20 && Stat(MatchStatistic.stat_kill_count) == 0f; i++)
 			Press(KeyCode.Z);
 		Assert.Equal(1f, Stat(MatchStatistic.stat_kill_count));
@@ -218,9 +218,9 @@ public class CampaignTests : EngineTest
 			if (!player.HasHealth)
 				onHill = false;
 			else if (onHill && player.Player.Score >= 25)
-				hill.gameObject.SendMessage("OnTriggerExit", player.GetComponent<CharacterController>());
+				Send(hill.gameObject, "OnTriggerExit", player.GetComponent<CharacterController>());
 			else if (!onHill && player.Player.Score < 25)
-				hill.gameObject.SendMessage("OnTriggerEnter", player.GetComponent<CharacterController>());
+				Send(hill.gameObject, "OnTriggerEnter", player.GetComponent<CharacterController>());
 			onHill = player.HasHealth && player.Player.Score < 25;
 			Frames(6);
 		}

@@ -140,8 +140,8 @@ public static class CardMatchScene
 	static void Send(string message, Component a, Component b)
 	{
 		Collider ca = a.GetComponentInChildren<Collider>(), cb = b.GetComponentInChildren<Collider>();
-		ca.gameObject.SendMessage(message, cb);
-		cb.gameObject.SendMessage(message, ca);
+		EngineTest.Send(ca.gameObject, message, cb);
+		EngineTest.Send(cb.gameObject, message, ca);
 	}
 
 	public static T Find<T>() where T : UnityEngine.Object
