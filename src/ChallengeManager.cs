@@ -11,26 +11,19 @@ public class ChallengeManager : ManualSingleton<ChallengeManager>
 {
 	private Dictionary<MatchStatistic, float> _stats = new Dictionary<MatchStatistic, float>();
 
-	// Used only when no campaign level is current.
-	public float ChallengeTime { get; private set; } = 120f;
-	public string StartingGametype { get; private set; } = "KingOfTheHill";
-	public int StartingPointValue { get; private set; } = 5;
-	public MatchStatistic[] StatsToShow { get; private set; } = new MatchStatistic[0];
-	public int PointsForGold { get; private set; } = 100;
-	public int PointsForSilver { get; private set; } = 75;
-	public int PointsForBronze { get; private set; } = 50;
+	public float ChallengeTime { get; private set; }
+	public string StartingGametype { get; private set; }
+	public int StartingPointValue { get; private set; }
+	public MatchStatistic[] StatsToShow { get; private set; }
+	public int PointsForGold { get; private set; }
+	public int PointsForSilver { get; private set; }
+	public int PointsForBronze { get; private set; }
 
 	public override void OnSingletonCreate()
 	{
 		base.OnSingletonCreate();
 
 		CampaignLevelDefinition level = ManualSingleton<ProfileManager>.Instance.CurrentCampaignLevel;
-		if (level == null)
-		{
-			Debug.LogWarning("No campaign level is current; the challenge uses default rules");
-			return;
-		}
-
 		ChallengeTime = level.ChallengeTime;
 		StartingGametype = level.StartingGametype;
 		StartingPointValue = level.StartingPointValue;

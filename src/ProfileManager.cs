@@ -120,10 +120,6 @@ public class ProfileManager : ManualSingleton<ProfileManager>
 	/// </summary>
 	public void SetCharacterCampaign(string characterHandle)
 	{
-		if (!CampaignExistsFor(characterHandle))
-		{
-			Debug.LogWarning(string.Format("No campaign exists for '{0}'", characterHandle));
-		}
 		_currentCharacterHandle = characterHandle;
 		CurrentCampaignLevelHandle = null;
 	}

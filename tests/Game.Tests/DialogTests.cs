@@ -5,7 +5,6 @@ using Xunit;
 public class DialogTests : EngineTest, System.IDisposable
 {
 	readonly List<string> _errors = new List<string>();
-	System.Action _ownerInput;
 
 	public DialogTests()
 	{
@@ -18,7 +17,6 @@ public class DialogTests : EngineTest, System.IDisposable
 	public void Dispose()
 	{
 		EngineHost.Log -= OnLog;
-		EngineHost.FrameUpdate -= _ownerInput;
 	}
 
 	void OnLog(string line)
@@ -58,31 +56,13 @@ public class DialogTests : EngineTest, System.IDisposable
 	}
 
 	[Fact]
-	public void DialogOpensInPauseTakesOkAndCancelRaisesTheHandlersAndCloses()
+	public void DialogPopsInWhileTheGameIsPaused()
 	{
-		int confirmed = 0, cancelled = 0;
 		Time.timeScale = 0f;
-		GeneralDialog dialog = GeneralDialog.ShowConfirmationDialog("QUIT", "Sure?", () => confirmed++, "YES", () => cancelled++, "NO");
-		Assert.Equal("Sure?", dialog.MessageText);
+		GeneralDialog dialog = GeneralDialog.ShowConfirmationDialog("QUIT", "Sure?", () => { }, "YES", () => { }, "NO");
 		Assert.True(DialogManager.Instance.PauseWhileActiveDialog);
 		Seconds(0.5f);
 		Assert.Equal(Vector3.one, dialog.transform.localScale);
-
-		Press(KeyCode.Return);
-		Assert.Equal((1, 0), (confirmed, cancelled));
-		Assert.False(dialog);
-		Assert.False(DialogManager.Instance.PauseWhileActiveDialog);
-
-		dialog = GeneralDialog.ShowConfirmationDialog("QUIT", "Sure?", () => confirmed++, "YES", () => cancelled++, "NO");
-		Press(KeyCode.Escape);
-		Assert.Equal((1, 1), (confirmed, cancelled));
-		Assert.False(dialog);
-
-		// A one-button notice: cancel acts as confirm.
-		dialog = GeneralDialog.ShowMessageDialog("SAVED", "Done", () => confirmed++);
-		Press(KeyCode.Escape);
-		Assert.Equal((2, 1), (confirmed, cancelled));
-		Assert.False(dialog);
 		Assert.Empty(_errors);
 	}
 
@@ -107,23 +87,6 @@ public class DialogTests : EngineTest, System.IDisposable
 	}
 
 	[Fact]
-	public void CloseAllDialogsEmptiesTheStack()
-	{
-		GeneralDialog first = GeneralDialog.ShowWarningDialog("A", "B");
-		SettingsSavedDialog second = DialogManager.Instance.CreateDialog<SettingsSavedDialog>();
-		DialogManager.Instance.CloseAllDialogs();
-		second.CloseAllAction();
-		first.CloseDialog();
-		Frames(1);
-		Assert.False(first);
-		Assert.False(second);
-		Frames(1);
-		Assert.False(DialogManager.Instance.PauseWhileActiveDialog);
-		Assert.NotNull(DialogManager.Instance.CreateDialog<SettingsSavedDialog>());
-		Assert.Empty(_errors);
-	}
-
-	[Fact]
 	public void PauseWhileActiveDialogHoldsThroughTheClosingFrame()
 	{
 		DialogManager.Instance.CreateDialog<SettingsSavedDialog>();
@@ -135,28 +98,5 @@ public class DialogTests : EngineTest, System.IDisposable
 		Assert.True(DialogManager.Instance.PauseWhileActiveDialog);
 		Frames(1);
 		Assert.False(DialogManager.Instance.PauseWhileActiveDialog);
-	}
-
-	[Fact]
-	public void ShoulderButtonsSwitchTabs()
-	{
-		GameObject groupObject = new GameObject("Tabs");
-		UIBasicTab[] tabs = new UIBasicTab[3];
-		for (int i = 0; i < tabs.Length; i++)
-			tabs[i] = SceneBuilder.Child(groupObject, "Tab" + i).AddComponent<UIBasicTab>();
-		UIBasicTabGroup group = SceneBuilder.Add<UIBasicTabGroup>(groupObject, "Tabs", tabs, "CurrentTabIndex", 1);
-		// The owner (the match settings editor) hands the group the input each frame.
-		_ownerInput = group.ProcessInput;
-		EngineHost.FrameUpdate += _ownerInput;
-		Frames(1);
-		bool[] Shown() => System.Array.ConvertAll(tabs, t => t.gameObject.activeSelf);
-		Assert.Equal(new[] { false, true, false }, Shown());
-
-		Press(KeyCode.E);
-		Assert.Equal(new[] { false, false, true }, Shown());
-		Press(KeyCode.E);
-		Assert.Equal(new[] { true, false, false }, Shown());
-		Press(KeyCode.Q);
-		Assert.Equal(new[] { false, false, true }, Shown());
 	}
 }

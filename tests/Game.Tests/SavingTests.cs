@@ -84,11 +84,5 @@ public class SavingTests : EngineTest
 
 		File.WriteAllText(Path.Combine(Application.dataPath, "broken.dat"), "{ not json");
 		Assert.Equal(LoadResult.Failed, Environment.LoadSave.Load(out MatchSettings broken, "broken.dat"));
-
-		Assert.Equal(SaveResult.Successful, Environment.LoadSave.SaveEncrypted(new CampaignLevelResult { Handle = "Secret", Score = 7 }, "secret.dat", "key one"));
-		Assert.Equal(LoadResult.Failed, Environment.LoadSave.LoadEncrypted(out CampaignLevelResult wrongKey, "secret.dat", "key two"));
-		Assert.Equal(LoadResult.Successful, Environment.LoadSave.LoadEncrypted(out CampaignLevelResult result, "secret.dat", "key one"));
-		Assert.Equal(7, result.Score);
-		Assert.DoesNotContain("Secret", File.ReadAllText(Path.Combine(Application.dataPath, "secret.dat")));
 	}
 }

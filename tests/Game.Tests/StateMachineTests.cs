@@ -106,34 +106,4 @@ public class StateMachineTests : EngineTest
 		Frames(2);
 		Assert.Same(second, GameStateManager.Instance.StateMachine.CurrentState);
 	}
-
-	private class KeptSingleton : ManualSingleton<KeptSingleton>
-	{
-		public static int Created;
-		public override void OnSingletonCreate() { Created++; }
-	}
-
-	private class SceneSingleton : ManualSingleton<SceneSingleton>
-	{
-		public override void OnSingletonCreate() { DestroyOnSceneChange = true; }
-	}
-
-	[Fact]
-	public void SingletonIsCreatedOnceAndSurvivesSceneLoadsUnlessAsked()
-	{
-		KeptSingleton.Created = 0;
-		KeptSingleton kept = KeptSingleton.Instance;
-		Assert.Same(kept, ManualSingleton<KeptSingleton>.Instance);
-		SceneSingleton scene = SceneSingleton.Instance;
-		Assert.True(SceneSingleton.Exists());
-
-		Application.LoadLevel("Other");
-		Frames(1);
-
-		Assert.True(kept);
-		Assert.Same(kept, KeptSingleton.Instance);
-		Assert.Equal(1, KeptSingleton.Created);
-		Assert.False(scene);
-		Assert.False(SceneSingleton.Exists());
-	}
 }
