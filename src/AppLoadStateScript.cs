@@ -90,7 +90,10 @@ public class AppLoadStateScript : Script
         //Load the Audio banks here.
         ManualSingleton<SoundManager>.Instance.LoadEventBank("AudioBank");
 
-        // FinishedEvent is never raised here.
+        if (!string.IsNullOrEmpty(FinishedEvent))
+        {
+            TriggerEvent(FinishedEvent);
+        }
         yield return null;
     }
 }

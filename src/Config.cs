@@ -212,9 +212,8 @@ public class Config : ManualSingleton<Config>
 
     private void copyDefaultMatchSettings()
     {
-        // Returns the stored object itself, not a copy, so edits to CurrentMatchSettings change
-        // that preset too.
-        CurrentMatchSettings = Config.Instance.GetMatchSettings(MatchSettingName);
+        // A copy, so edits to CurrentMatchSettings leave the stored preset as it is.
+        CurrentMatchSettings = Config.Instance.GetMatchSettings(MatchSettingName).Copy();
     }
 
     public override string ToString()

@@ -756,7 +756,7 @@ public class LevelSelectLogic : MenuItemSelectBase
             {
                 // Random.Range with int bounds leaves out the upper bound. The do loop draws again
                 // while the draw is Random, giving up after 100 tries.
-                int i = Random.Range(0, Config.Instance.AvailableLevelHandles.Length-1);
+                int i = Random.Range(0, Config.Instance.AvailableLevelHandles.Length);
                 def = Config.Instance.GetLevelDefinition(_levelHandles[i]);
                 breaker++;
             } while (def.Handle.Equals("Random") && breaker < 100);

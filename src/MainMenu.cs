@@ -119,7 +119,7 @@ public class MainMenu : UIMenu
 		TweenGameObjectToPosition(_characterImageIndie, true, 0.5f, offScreenBottomYPosition, LeanTweenType.linear, 0f);
 		TweenGameObjectToPosition(_characterImageBunny, true, 0.5f, offScreenBottomYPosition, LeanTweenType.linear, 0f);
 		TweenGameObjectToPosition(_characterImageSasol, true, 0.5f, offScreenBottomYPosition, LeanTweenType.linear, 0f);
-		TweenGameObjectToPosition(_characterImageAntiHero, true, 0.5f, offScreenTopYPosition, LeanTweenType.linear, 0f);
+		TweenGameObjectToPosition(_characterImageAntiHero, true, 0.5f, offScreenBottomYPosition, LeanTweenType.linear, 0f);
 		TweenGameObjectToPosition(_characterImageNea, true, 0.5f, offScreenBottomYPosition, LeanTweenType.linear, 0f);
 		TweenGameObjectToPosition(_characterImageFP, true, 0.5f, offScreenBottomYPosition, LeanTweenType.linear, 0f);
 		TweenGameObjectToPosition(_updatesPanel.gameObject, true, 0.5f, offScreenBottomYPosition, LeanTweenType.linear, 0f);

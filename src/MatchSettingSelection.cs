@@ -25,10 +25,7 @@ public class MatchSettingSelection : MonoBehaviour {
 	TextMesh _editCloseSettingsText;
 	
 	private bool _isOpen = false;
-	/// <summary>
-	/// The setter always writes false, whatever value is given.
-	/// </summary>
-	public bool IsOpen { get { return _isOpen; } set { _isOpen = false; } }
+	public bool IsOpen { get { return _isOpen; } set { _isOpen = value; } }
 
 	private bool isDirty = false;
 

@@ -103,6 +103,7 @@ public class MatchSettings
     /// </summary>
     public void SetRuleChangeDeckHandles(List<string> newDeckHandles) {
         _ruleChangeDeck = null;
+        newDeckHandles = new List<string>(newDeckHandles);
         RuleChangeHandles.Clear();
         RuleChangeHandles.AddRange(newDeckHandles);
     }

@@ -27,9 +27,9 @@ public class SoundBankMounter : MonoBehaviour
 			SoundManager.Instance.LoadEventBank( sound );
 	}
 	
-	public void OnLevelWasLoaded()
+	public void OnDestroy()
 	{
-		// Only per-level mounters unload their banks after a new level loads.
+		// Only per-level mounters unload their banks, when the next level load destroys them.
 		if( DestroyOnLevelLoad )
 			foreach( string sound in BanksToMount )
 				SoundManager.Instance.UnloadEventBank( sound );

@@ -262,11 +262,16 @@ public class LocalisationInputSoundTests : EngineTest
 		SoundBankMounter mounter = SceneBuilder.Add<SoundBankMounter>(new GameObject("Banks"), "BanksToMount", new List<string> { "AntiHeroSoundBank", "AudioBank" });
 		Frames(1);
 		Assert.Equal((1, 2), (sound.GetEventBankRefCount("AntiHeroSoundBank"), sound.GetEventBankRefCount("AudioBank")));
+		// A per-level mounter loads its banks with its level and unloads them when the next level replaces it.
+		EngineHost.RegisterScene("Settings", () => SceneBuilder.Add<SoundBankMounter>(new GameObject("LevelBanks"), "BanksToMount", new List<string> { "AntiHeroSoundBank", "PirateSoundBank" }, "DestroyOnLevelLoad", true));
 		Application.LoadLevel("Settings");
 		Frames(2);
 		Assert.True(mounter);
-		Assert.Equal((1, 2), (sound.GetEventBankRefCount("AntiHeroSoundBank"), sound.GetEventBankRefCount("AudioBank")));
+		Assert.Equal((2, 2, 1), (sound.GetEventBankRefCount("AntiHeroSoundBank"), sound.GetEventBankRefCount("AudioBank"), sound.GetEventBankRefCount("PirateSoundBank")));
 		Assert.False(sound.Play("AntiHero:Jump").Finished);
+		Application.LoadLevel("MainMenu");
+		Frames(2);
+		Assert.Equal((1, 2, 0), (sound.GetEventBankRefCount("AntiHeroSoundBank"), sound.GetEventBankRefCount("AudioBank"), sound.GetEventBankRefCount("PirateSoundBank")));
 		sound.LoadEventBank("NoSuchBank");
 		Assert.Equal(0, sound.GetEventBankRefCount("NoSuchBank"));
 	}

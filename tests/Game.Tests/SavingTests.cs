@@ -21,8 +21,10 @@ public class SavingTests : EngineTest
 		Assert.Equal("Rooftops", Config.Instance.GetLevelDefinition("Rooftops").Handle);
 		Assert.Equal("AntiHero", Config.Instance.GetCharacterDefinition("AntiHero").Handle);
 		Assert.Equal("Random", Config.Instance.AvailableLevelHandles[Config.Instance.AvailableLevelHandles.Length - 1]);
-		Assert.Same(Config.Instance.GetMatchSettings("Default"), Config.Instance.CurrentMatchSettings);
+		Assert.Equal("Default", Config.Instance.CurrentMatchSettings.Name);
 		Assert.NotEmpty(Config.Instance.CurrentMatchSettings.GameTypeHandles);
+		Config.Instance.CurrentMatchSettings.MatchTime = 60f;
+		Assert.Equal(300f, Config.Instance.GetMatchSettings("Default").MatchTime);
 
 		Assert.Null(Config.Instance.GetRuleDefinition("NoSuchRule"));
 		Assert.Null(Config.Instance.GetLevelDefinition("NoSuchLevel"));

@@ -95,9 +95,9 @@ public class SettingsTests : EngineTest
 	}
 
 	// Item order: music, effects, voice, resolution, fullscreen, AA, language, credits, apply.
-	private StateMachine EnterSettings()
+	private StateMachine EnterSettings(int refreshRate = 60)
 	{
-		Screen.SetResolution(1280, 720, false, 60);
+		Screen.SetResolution(1280, 720, false, refreshRate);
 		QualitySettings.antiAliasing = 0;
 		StateMachine machine = BootTo("MainMenu");
 		EngineHost.RegisterScene("Settings", BuildScene);
@@ -187,8 +187,10 @@ public class SettingsTests : EngineTest
 	[Fact]
 	public void ApplyWithoutChangesSavesNothingAndAnOpenDialogHoldsTheMenu()
 	{
-		StateMachine machine = EnterSettings();
+		// The current refresh rate is not the one the list gives that size.
+		StateMachine machine = EnterSettings(75);
 		string file = System.IO.Path.Combine(Application.dataPath, "userSettings.dat");
+		Assert.Equal("1280x720 (75Hz)", _resolutionText.text);
 		MenuParts.Press(KeyCode.UpArrow);
 		MenuParts.Press(KeyCode.Return);
 		Assert.Null(Object.FindObjectOfType<SettingsSavedDialog>());
@@ -203,6 +205,8 @@ public class SettingsTests : EngineTest
 		MenuParts.Press(KeyCode.Escape);
 		Assert.Null(Object.FindObjectOfType<SettingsSavedDialog>());
 		Assert.Equal(new[] { "Settings", "French" }, new[] { machine.CurrentState.Name, Localisation.Instance.CurrentLanguage });
+		Assert.Equal(75, Settings.Instance.CurrentResolution.refreshRate);
+		Screen.SetResolution(1280, 720, false, 60);
 	}
 
 	[Fact]

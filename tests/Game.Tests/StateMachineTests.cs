@@ -91,6 +91,18 @@ public class StateMachineTests : EngineTest
 	}
 
 	[Fact]
+	public void AppLoadStateScriptRaisesItsEventOnceLoaded()
+	{
+		StateMachine machine = Machine(out State first, out State second);
+		Link(machine, first, "Loaded", second);
+		Attach<AppLoadStateScript>(machine, first).FinishedEvent = "Loaded";
+
+		Frames(40);
+		Assert.Equal(1, SoundManager.Instance.GetEventBankRefCount("AudioBank"));
+		Assert.Same(second, machine.CurrentState);
+	}
+
+	[Fact]
 	public void DebugPanelListsTheEventsAndAPressTriggersOne()
 	{
 		GameStateManager manager = new GameObject("Boot").AddComponent<GameStateManager>();

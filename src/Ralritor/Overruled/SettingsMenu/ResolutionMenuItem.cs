@@ -58,9 +58,8 @@ namespace Ralritor.Overruled.SettingsMenu
         {
             for(int i = 0; i < _resolutions.Length; ++i)
             {
-                // Matched on width and height only, so the first entry of that size wins whatever
-                // its refresh rate.
-                if(_resolutions[i].width == _resolution.width && _resolutions[i].height == _resolution.height)
+                // Matched on width, height and refresh rate, so the entry shown is the one saved.
+                if(_resolutions[i].width == _resolution.width && _resolutions[i].height == _resolution.height && _resolutions[i].refreshRate == _resolution.refreshRate)
                 {
                     return i;
                 }

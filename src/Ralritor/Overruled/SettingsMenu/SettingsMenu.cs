@@ -299,12 +299,20 @@ namespace Ralritor.Overruled.SettingsMenu
 
 		private void FocusedItemNext()
 		{
-			(Items[_currentItemIndex] as SettingsMenuItem).Next();
+			SettingsMenuItem item = Items[_currentItemIndex] as SettingsMenuItem;
+			if (item != null)
+			{
+				item.Next();
+			}
 		}
 
 		private void FocusedItemPrevious()
 		{
-			(Items[_currentItemIndex] as SettingsMenuItem).Previous();
+			SettingsMenuItem item = Items[_currentItemIndex] as SettingsMenuItem;
+			if (item != null)
+			{
+				item.Previous();
+			}
 		}
 
 		/// <summary>
