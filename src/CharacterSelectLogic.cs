@@ -467,7 +467,7 @@ public class CharacterSelectLogic : MenuItemSelectBase
 		ResetRaceAvatarIcon();
 
 		//Choose one of the random character avatars to fake as a progress indicator
-		int randomAvatar = UnityEngine.Random.Range(0, _characterAvatarProgressIcons.Length - 1);
+		int randomAvatar = UnityEngine.Random.Range(0, _characterAvatarProgressIcons.Length);
 		RevealOneAvatarHideRest(randomAvatar);
 		Animator animator = _characterAvatarProgressIcons[randomAvatar].GetComponentInChildren<CharacterAvatar>().Animator;
 		animator.SetFloat("MovementSpeed", 1);
@@ -781,7 +781,7 @@ public class CharacterSelectLogic : MenuItemSelectBase
 		}
 		// A host with no own player has its reserved box taken back out of _boxesReservedOnline,
 		// so its local controllers can still join into that box.
-		if(ManualSingleton<PlayerManager>.Instance.GetRemotePlayersFromOwner(Network.player).Count == 0)
+		if(_boxesReservedOnline > 0 && ManualSingleton<PlayerManager>.Instance.GetRemotePlayersFromOwner(Network.player).Count == 0)
 		{
 			_boxesReservedOnline--;
 		}
@@ -803,9 +803,11 @@ public class CharacterSelectLogic : MenuItemSelectBase
 		}
 
 		// The selection count drops only when the box was locked, keeping _selectedPlayers equal
-		// to the number of locked boxes.
+		// to the number of locked boxes; the locked character is freed for the others.
 		if (_activePlayerPanels[temp.Number].BoxLockedDown) 
 		{
+			if (temp.CharacterDefinition.Handle != "Random")
+				_selectedCharacterDefs.Remove(temp.CharacterDefinition);
 			_selectedPlayers--;
 			_activePlayerPanels[temp.Number].CharacterDeselected();
 		}

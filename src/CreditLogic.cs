@@ -140,8 +140,8 @@ public class CreditLogic : MonoBehaviour
     private void Update()
     {
         var devices = InControl.InputManager.Devices;
-        // Every device is checked, so a press on any controller leaves the screen. Two devices
-        // pressing in one frame each trigger "Back".
+        // Every device is checked, so a press on any controller leaves the screen. The first press
+        // found triggers "Back" once, even when two devices press in one frame.
         for (int i = 0; i < devices.Count; ++i)
         {
             if (ManualSingleton<Ralritor.InputManager>.Instance.GetButtonDown("OK", devices[i].SortOrder) ||
@@ -149,6 +149,7 @@ public class CreditLogic : MonoBehaviour
             {
                 ManualSingleton<SoundManager>.Instance.Play("MenuForward", SoundManager.Channel.FX);
                 ManualSingleton<GameStateManager>.Instance.StateMachine.TriggerEvent("Back");
+                break;
             }
         }
     }

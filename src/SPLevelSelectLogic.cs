@@ -257,9 +257,9 @@ public class SPLevelSelectLogic : MenuItemSelectBase
 			SoundManager.Instance.Play("MenuForward");
 
             // hide panels that were not selected
-            for (int i = 0; i < _levelPanels.rows[0].cols.Length; i++)
+            for (int j = 0; j < _levelPanels.rows.Length; j++)
             {
-                for (int j = 0; j < _levelPanels.rows.Length; j++)
+                for (int i = 0; i < _levelPanels.rows[j].cols.Length; i++)
                 {
                     // The grid vector is (row, column), so (j, i) is compared here because j walks
                     // rows and i walks columns.

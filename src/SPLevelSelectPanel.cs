@@ -76,8 +76,8 @@ public class SPLevelSelectPanel : MonoBehaviour
 
         _levelDefinition = levelDefinition;
         _levelName.text = levelDefinition.LevelName;
-        // Sprite is loaded from Resources by the level's handle and copied for this panel.
-        _levelSprite.sprite = Instantiate(Resources.Load<Sprite>(levelDefinition.LevelSpriteHandle)) as Sprite;
+        // Sprite is loaded from Resources by the level's handle and shared, not copied.
+        _levelSprite.sprite = Resources.Load<Sprite>(levelDefinition.LevelSpriteHandle);
         transform.localRotation = Quaternion.Euler(new Vector3(0, 0, levelDefinition.Rotation));
 		
 		// Configure player ices so they use the player's color

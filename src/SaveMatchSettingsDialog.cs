@@ -84,6 +84,7 @@ public class SaveMatchSettingsDialog : BaseDialog
     {
         if (_isSavingNew == false)
         {
+            Environment.StringInput.EndCapture();
             ConfirmOverwrite();
             CloseDialog();
         }
@@ -122,9 +123,8 @@ public class SaveMatchSettingsDialog : BaseDialog
 
     public override void CancelInput()
     {
-        // Text capture runs only in save-new mode, so it is ended only there.
-        if (_isSavingNew)
-            Environment.StringInput.EndCapture();
+        // Text capture begins when the dialog opens, in either mode, so it is ended here too.
+        Environment.StringInput.EndCapture();
 
         if(CancelInputEvent != null)
             base.CancelInput();

@@ -138,8 +138,8 @@ public class SinglePlayerResultsLogic : MonoBehaviour
         // reads it (score tiers, populateStatsBox) must run before this line.
         StartCoroutine(forceWait());
     	// Destroy takes effect at end of frame, so populateStatsBox above still sees the instance.
-    	// If no ChallengeManager exists this line still reads Instance.
-    	Destroy(ManualSingleton<ChallengeManager>.Instance.gameObject);
+    	if (ManualSingleton<ChallengeManager>.Exists())
+    		Destroy(ManualSingleton<ChallengeManager>.Instance.gameObject);
     }
     
     private void registerResult()
@@ -232,7 +232,7 @@ public class SinglePlayerResultsLogic : MonoBehaviour
     /// </summary>
     private void populateStatsBox()
     {
-    	MatchStatistic[] statsToShow = ManualSingleton<ChallengeManager>.Instance.StatsToShow;
+    	MatchStatistic[] statsToShow = ManualSingleton<ChallengeManager>.Exists() ? ManualSingleton<ChallengeManager>.Instance.StatsToShow : null;
     	float amountOfStat = 0f;	// For some reason it wants me to initialise this
     	
     	for(int i = 0; i < _resultStatBoxes.Length; i++)

@@ -247,6 +247,22 @@ public class CampaignTests : EngineTest
 	}
 
 	[Fact]
+	public void ResultsWithoutAChallengeShowNoStatsAndMakeNone()
+	{
+		Start();
+		PlayerManager.Instance.AddPlayer(0).CharacterDefinition = Config.Instance.GetCharacterDefinition("AntiHero");
+		System.Collections.Generic.List<string> faults = new System.Collections.Generic.List<string>();
+		System.Action<string> onLog = line => { if (line.StartsWith("Exception")) faults.Add(line); };
+		EngineHost.Log += onLog;
+		Application.LoadLevel("SPResults");
+		Seconds(2f);
+		EngineHost.Log -= onLog;
+		Assert.False(Object.FindObjectOfType<SinglePlayerResultsLogic>().transform.Find("Stat0").gameObject.activeSelf);
+		Assert.False(ManualSingleton<ChallengeManager>.Exists());
+		Assert.Empty(faults);
+	}
+
+	[Fact]
 	public void ResultsRestartQuitAndLeadToCharacterSelectAfterTheLastLevel()
 	{
 		StateMachine machine = ToCharacterSelect();

@@ -349,12 +349,19 @@ public class DialogFormsTests : EngineTest
 		MenuParts.Press(KeyCode.Return);
 		Assert.False(Open<SaveMatchSettingsDialog>());
 
-		dialog = SaveMatchSettingsDialog.ShowDialog("Mine", "CUSTOM-", true, 2);
-		dialog.SetResultHandlers(name => calls.Add(name), () => calls.Add("overwrite"), () => calls.Add("cancel"));
-		MenuParts.Press(KeyCode.Return);
+		// Overwrite confirmed or cancelled: the dialog's text capture ends with it.
+		foreach (KeyCode key in new[] { KeyCode.Return, KeyCode.Escape })
+		{
+			dialog = SaveMatchSettingsDialog.ShowDialog("Mine", "CUSTOM-", true, 2);
+			dialog.SetResultHandlers(name => calls.Add(name), () => calls.Add("overwrite"), () => calls.Add("cancel"));
+			MenuParts.Press(key);
+			EngineHost.SetInputString("x");
+			Frames(2);
+			Assert.Equal("CUSTOM-3", Environment.StringInput.GetString());
+		}
 		dialog = SaveMatchSettingsDialog.ShowDialog("Mine", "CUSTOM-", false, 0);
 		dialog.SetResultHandlers(name => calls.Add(name), () => calls.Add("overwrite"), () => calls.Add("cancel"));
 		MenuParts.Press(KeyCode.Escape);
-		Assert.Equal(new[] { "CUSTOM-3ac", "overwrite", "cancel" }, calls);
+		Assert.Equal(new[] { "CUSTOM-3ac", "overwrite", "cancel", "cancel" }, calls);
 	}
 }

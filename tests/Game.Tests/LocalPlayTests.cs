@@ -199,6 +199,20 @@ public class LocalPlayTests : EngineTest, IDisposable
 	}
 
 	[Fact]
+	public void ALockedPlayerRemovedFreesTheCharacter()
+	{
+		EnterCharacterSelect();
+		Press(KeyCode.Return);
+		Press(KeyCode.Return);
+		// As the lobby removes a player whose peer disconnects, with the box locked.
+		MenuItemSelectBase.Instance.RemovePlayer(Object.FindObjectOfType<MenuInput>());
+		Frames(2);
+		Press(Pad());
+		Assert.Equal("AntiHero", Players.Single().CharacterDefinition.Handle);
+		Assert.Empty(_faults);
+	}
+
+	[Fact]
 	public void CancelWithoutAPlayerAsksThenQuitsToTheMainMenu()
 	{
 		EnterCharacterSelect();
