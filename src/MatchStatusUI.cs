@@ -408,8 +408,8 @@ public class MatchStatusUI : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Moves the rollover icon onto the game type icon and removes it after 0.75 seconds. The
-	/// stored index assumes the list has not shifted during that time.
+	/// Moves the rollover icon onto the game type icon and removes it after 0.75 seconds. It is
+	/// removed by its object, since the list may have shifted during that time.
 	/// </summary>
 	IEnumerator ModeLockTween(GameObject ruleIcon, int index)
 	{
@@ -419,7 +419,7 @@ public class MatchStatusUI : MonoBehaviour
 		LeanTween.scale(ruleIcon, new Vector3(1.15f, 1.15f, 1), 0.25f);
 		yield return new WaitForSeconds(0.75f);
 		Destroy(ruleIcon);
-		_ruleIcons.RemoveAt(index);
+		_ruleIcons.RemoveAll(icon => icon.gameObject == ruleIcon);
 	}
 
 	public RuleIcon GetGameTypeIcon()

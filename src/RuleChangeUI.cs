@@ -172,8 +172,8 @@ public class RuleChangeUI : MonoBehaviour
 		overruedTextPosition.x = OVERRUED_X;
 
 		Quaternion overruledIconRotation = _overruledIcon.gameObject.transform.localRotation;
-		// This writes the raw quaternion z component, not an angle in degrees.
-		overruledIconRotation.z = ROTATION_Z;
+		// Sets the z angle in degrees, keeping the icon's x and y angles.
+		overruledIconRotation = Quaternion.Euler(overruledIconRotation.eulerAngles.x, overruledIconRotation.eulerAngles.y, ROTATION_Z);
 
 
 		_overruledDiagnolStripe1.gameObject.transform.localPosition = nextDiagnol1;
@@ -253,10 +253,10 @@ public class RuleChangeUI : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The glow is enabled only when this check passes.
+	/// The glow is enabled only when the card is not being overruled.
 	/// </summary>
 	void RuleIconCardTweenComplete() {
-		if (!_overruledText.gameObject) {
+		if (!_overruledText.activeSelf) {
 			_cardGlow.SetActive (true);
 		}
 	}

@@ -34,7 +34,7 @@ public abstract class UITabGroup : MonoBehaviour
 	}
 						
 	/// <summary>
-	/// Wraps below zero to the last tab; an empty array leaves the index at -1.
+	/// Wraps below zero to the last tab; an empty array leaves the index at 0, as SelectNext does.
 	/// </summary>
 	public void SelectPrevious()
 	{
@@ -44,7 +44,7 @@ public abstract class UITabGroup : MonoBehaviour
 			--CurrentTabIndex;
 			if ( CurrentTabIndex < 0 )
 			{
-				CurrentTabIndex = Tabs.Length - 1;
+				CurrentTabIndex = Mathf.Max( Tabs.Length - 1, 0 );
 			}
 
 			if ( oldIndex != CurrentTabIndex )

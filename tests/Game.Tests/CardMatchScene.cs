@@ -301,6 +301,9 @@ public static class CardMatchScene
 		MatchStatusUI status = Child<MatchStatusUI>(ui, "MatchStatus", "_ruleParents", ruleParents);
 		GameObject ruleText = ((TextMesh)View(typeof(TextMesh), ui, "RuleText")).gameObject;
 		RuleChangeUI ruleChanges = Child<RuleChangeUI>(ui, "RuleChanges", "_ruleTextMesh", ruleText);
+		// The card glow and the overrule text show only while their animations play.
+		foreach (string hidden in new[] { "_cardGlow", "_overruledText" })
+			ruleChanges.transform.Find(hidden).gameObject.SetActive(false);
 		Add<GameplayUI>(ui, "_characterDisplays", displays, "_matchStatus", status, "_ruleChanges", ruleChanges);
 	}
 

@@ -328,6 +328,15 @@ public class DialogFormsTests : EngineTest
 	}
 
 	[Fact]
+	public void TabGroupWithNoTabsStaysPutOnPrevious()
+	{
+		UIBasicTabGroup group = SceneBuilder.Add<UIBasicTabGroup>(new GameObject("Tabs"), "Tabs", new UITab[0]);
+		Frames(1);
+		group.SelectPrevious();
+		group.SelectNext();
+	}
+
+	[Fact]
 	public void SaveMatchSettingsSwitchesFromOverwriteToATypedName()
 	{
 		Boot();

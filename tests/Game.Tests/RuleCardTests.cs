@@ -47,7 +47,12 @@ public class RuleCardTests : EngineTest
 		Assert.Equal(0f, Time.timeScale);
 		Assert.Same(pc[0], Manager.LastRuleChangeBy);
 		Assert.Equal(5, Manager.PointValue);
+		// The played card glows once it has flown in, until the rule is applied.
+		GameObject glow = Find<RuleChangeUI>().transform.Find("_cardGlow").gameObject;
+		Seconds(1.2f);
+		Assert.True(glow.activeSelf);
 		Until(() => !Manager.IsItemCooldown, 600);
+		Assert.False(glow.activeSelf);
 		Assert.Equal(effect[second.Handle], Manager.PointValue);
 		Assert.Equal(1f, Time.timeScale);
 		// The freed slot takes the card the player still stands on.
@@ -73,6 +78,9 @@ public class RuleCardTests : EngineTest
 		Assert.Empty(pc[1].RuleChanges);
 		Tap(2, InputControlType.RightTrigger);
 		Assert.Equal(1, pc[2].RuleChangeCount);
+		// An overruled card does not glow when it arrives.
+		Seconds(1f);
+		Assert.False(Find<RuleChangeUI>().transform.Find("_cardGlow").gameObject.activeSelf);
 		Until(() => Time.timeScale == 1f, 600);
 		Assert.Equal(5, Manager.PointValue);
 
@@ -149,6 +157,23 @@ public class RuleCardTests : EngineTest
 		Give(pc[0], "MeleeToggle");
 		Play(0);
 		Assert.True(Manager.IsMeleeEnabled);
+		NoExceptions();
+	}
+
+	[Fact]
+	public void ModeLockIconLeavesTheHudWhileATimedRuleIconBeforeItExpires()
+	{
+		PlayerCharacter[] pc = Start(2, "KingOfTheHill", s => s.GameTypeRotationTime = 12f);
+		// The melee icon ends 0.3 s into the rollover icon's 0.75 s move onto the game type icon.
+		Until(() => Manager.GetGameTypeRemaining() * 12f < RuleChangeFactory.DisableDuration - 0.3f, 600);
+		Give(pc[0], "DisableMelee");
+		Play(0);
+		Give(pc[0], "ModeLock");
+		Play(0);
+		Until(() => !Manager.IsGameTypeRollover, 900);
+		Seconds(1f);
+		Assert.True(Manager.IsMeleeEnabled);
+		Assert.DoesNotContain(Object.FindObjectsOfType<RuleIcon>(), i => i.RuleChange is GameTypeRollover || i.RuleChange is MeleeOnOff);
 		NoExceptions();
 	}
 
