@@ -84,9 +84,14 @@ public class CharacterDisplay : MonoBehaviour {
         {
             // Setting the character wires this display to it: colours, input icons, avatar and
             // event handlers are all applied here.
+            // The previous character's cycle handlers are removed first, so each cycle tween runs
+            // once and only for the current character.
+            if (_playerCharacter != null)
+            {
+                _playerCharacter.OnCycleNextRule -= PlayerCharacter_OnCycleNextRule;
+                _playerCharacter.OnCyclePreviousRule -= PlayerCharacter_OnCyclePreviousRule;
+            }
             _playerCharacter = value;
-            // Each set subscribes the cycle handlers again, so assigning the same character twice
-            // makes each cycle tween run twice.
             initialise();
         } 
     }
@@ -130,7 +135,11 @@ public class CharacterDisplay : MonoBehaviour {
     {
         if(_playerCharacter != null)
         {
-            updateHealthBar();
+            // A disconnected player's bar stays empty.
+            if (!_disconnectedText.activeSelf)
+            {
+                updateHealthBar();
+            }
             updateRangedBar();
             updateScoreText();
             updateHeadhunterIcons();
@@ -227,8 +236,8 @@ public class CharacterDisplay : MonoBehaviour {
     }
     public void PlayerDisconnected()
     {
-        // Emptying the bar marks the player as gone; Update keeps recomputing it while the
-        // character is still set.
+        // Emptying the bar marks the player as gone; Update leaves it empty while the
+        // disconnected text shows.
         _healthBar.Progress = 0f;
         _disconnectedText.SetActive(true);
     }

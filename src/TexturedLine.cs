@@ -18,7 +18,8 @@ public class TexturedLine : MonoBehaviour
     protected Vector3 _end = Vector3.one;
 	
 	/// <summary>
-	/// Init runs first because a spawn callback can call this before Start.
+	/// Init runs first because a spawn callback can call this before Start. Without a LineRenderer
+	/// yet, the end point is kept for Init to use once it finds one.
 	/// </summary>
 	public virtual void SetPoints(Vector3 start, Vector3 end)
     {
@@ -26,7 +27,10 @@ public class TexturedLine : MonoBehaviour
     	transform.position = start;
 		_end = end;
         
-		updateLine();
+		if (_hasInitialised)
+		{
+			updateLine();
+		}
     }
 
     /// <summary>
@@ -44,6 +48,14 @@ public class TexturedLine : MonoBehaviour
     void Start()
     {
     	Init();
+    }
+
+    /// <summary>
+    /// The material copy belongs to this line, so it goes with it.
+    /// </summary>
+    void OnDestroy()
+    {
+    	Destroy(_material);
     }
     
     /// <summary>

@@ -111,6 +111,9 @@ public class UILabel : MonoBehaviour
 				// Only a non-null font that differs from the current one triggers a refresh;
 				// assigning null is ignored and keeps the old font.
 				Refresh();
+				// Widths measured with the old font no longer hold.
+				_charSizes.Clear();
+				getSizeOfSpace();
 			}
 		}
 	}
@@ -399,12 +402,12 @@ public class UILabel : MonoBehaviour
 		// Revert to initial size
         TextMesh.characterSize = _initialSize;
 
-		// Centres the target box on the text so the containment test compares sizes rather than
-		// positions.
-		_bounds.center = _textMesh.renderer.bounds.center;
-
 		// Wrapping runs before the bounds check so scaling acts on the wrapped text.
 		PerformLineWrap();
+
+		// Centres the target box on the wrapped text so the containment test compares sizes
+		// rather than positions.
+		_bounds.center = _textMesh.renderer.bounds.center;
 
 		if (IsOutsideBounds)
 		{
@@ -554,6 +557,8 @@ public class UILabel : MonoBehaviour
                         text += ' ';
                     }
                 }
+
+                _textMesh.text = text;
 
                 // Once rewrapped, shrinks one step per frame until the whole block fits.
                 while (IsOutsideBounds)

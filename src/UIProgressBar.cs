@@ -89,6 +89,14 @@ public class UIProgressBar : MonoBehaviour
 	}
 
 	/// <summary>
+	/// The material copy belongs to this bar, so it goes with it.
+	/// </summary>
+	void OnDestroy()
+	{
+		Destroy(_mat);
+	}
+
+	/// <summary>
 	/// Grabs a handle on our material and ensures that we do not modify the original.
 	/// </summary>
 	private void cacheMaterial()

@@ -119,6 +119,12 @@ public class UIRelativePosition : MonoBehaviour
 	/// </summary>
 	public void Reposition()
 	{
+		// Without a camera there is nothing to position against, as in Awake.
+		if (_UICamera == null)
+		{
+			return;
+		}
+
 		float wantedZ = _cachedTransform.position.z;
 
         // The distance from the camera along Z is used as the screen depth, so the object keeps

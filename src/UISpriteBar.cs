@@ -58,6 +58,11 @@ public class UISpriteBar : MonoBehaviour
 
 	private void UpdateScale()
 	{
+		if (!_renderer)
+		{
+			return;
+		}
+
         // Only X scale changes: progress 0.5 with 0 and 10 gives scale 5.
         _renderer.transform.localScale = new Vector3(Mathf.Lerp(_minScale, _maxScale, _progress), _renderer.transform.localScale.y, _renderer.transform.localScale.z);
 	}

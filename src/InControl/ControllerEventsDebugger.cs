@@ -20,6 +20,13 @@ namespace InControl
 		}
 
 
+		private void OnDestroy()
+		{
+			InputManager.OnDeviceAttached -= InputManager_OnDeviceAttached;
+			InputManager.OnDeviceDetached -= InputManager_OnDeviceDetached;
+		}
+
+
 		void InputManager_OnDeviceDetached (InputDevice obj)
 		{
 			// Each event restarts the countdown and replaces the text, so only the latest device
