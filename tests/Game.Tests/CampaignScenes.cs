@@ -121,7 +121,7 @@ public static class CampaignScenes
 		for (int i = 0; i < displays.Length; i++)
 		{
 			GameObject display = SceneBuilder.Child(ui, "P" + (i + 1));
-			displays[i] = Auto<CharacterDisplay>(display, "_scoreTextMesh", LocalMatchScenes.Text(display, "Score", "0"));
+			displays[i] = Auto<CharacterDisplay>(display, "_scoreTextMesh", LocalMatchScenes.Text(display, "Score", "0"), "_disconnectedText", SceneBuilder.Child(display, "Disconnected", false));
 		}
 		GameObject rules = SceneBuilder.Child(ui, "RuleChanges");
 		Auto<GameplayUI>(ui, "_characterDisplays", displays, "_endGameCountdownNumbers", numbers,

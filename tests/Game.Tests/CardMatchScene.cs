@@ -294,7 +294,10 @@ public static class CardMatchScene
 		GameObject ui = new GameObject("GameplayUI");
 		CharacterDisplay[] displays = new CharacterDisplay[4];
 		for (int i = 0; i < displays.Length; i++)
+		{
 			displays[i] = Child<CharacterDisplay>(ui, "CharacterDisplay" + i);
+			displays[i].transform.Find("_disconnectedText").gameObject.SetActive(false);
+		}
 		List<Transform> ruleParents = new List<Transform>();
 		for (int i = 0; i < 6; i++)
 			ruleParents.Add((Transform)View(typeof(Transform), ui, "RuleSlot" + i));
