@@ -58,6 +58,23 @@ public class CharacterAvatar : MonoBehaviour
 
     private bool _isProcessingFlash;
 
+    // The original material while the flash material is on, so it can be put back.
+    private Material _cachedMaterial;
+
+    /// <summary>
+    /// Deactivating the object stops the flash coroutine, so a running flash is ended here.
+    /// </summary>
+    private void OnDisable()
+    {
+        StopAllCoroutines();
+        if (_cachedMaterial != null)
+        {
+            MeshRenderer.material = _cachedMaterial;
+            _cachedMaterial = null;
+        }
+        _isProcessingFlash = false;
+    }
+
     /// <summary>
     /// Calls made while a flash is running are ignored rather than queued or extended.
     /// </summary>
@@ -80,10 +97,11 @@ public class CharacterAvatar : MonoBehaviour
         {
             yield return new WaitForSeconds(delay);
             // The original is cached so it can be put back after the flash duration.
-            Material cachedMaterial = MeshRenderer.material;
+            _cachedMaterial = MeshRenderer.material;
             MeshRenderer.material = MeshRenderer.materials[1];
             yield return new WaitForSeconds(duration);
-            MeshRenderer.material = cachedMaterial;
+            MeshRenderer.material = _cachedMaterial;
+            _cachedMaterial = null;
         }
 
         _isProcessingFlash = false;

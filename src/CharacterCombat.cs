@@ -323,9 +323,10 @@ public class CharacterCombat : MonoBehaviour {
 			StartCoroutine (doLightMelee (holdingObject, _comboNumber));
 		} else {
 			doHeavyMelee ();
-			// Charge past the heavy cutoff maps linearly onto 0..1 and is capped at 1. With cutoff
-			// 0.5 and max 1.5, a 1.0 hold gives (1.0-0.5)/(1.5-0.5) = 0.5.
-			knockBackPercentage = Mathf.Min ((_meleeChargeTime - _meleeSettings._heavyTimeCutoff) / (_meleeSettings._maxHeavyTime - _meleeSettings._heavyTimeCutoff), 1);
+			// Charge past the heavy cutoff maps linearly onto 0..1 and is capped at 1; a release at
+			// the cutoff itself stays just above 0, so the receiver still takes the heavy path. With
+			// cutoff 0.5 and max 1.5, a 1.0 hold gives (1.0-0.5)/(1.5-0.5) = 0.5.
+			knockBackPercentage = Mathf.Clamp ((_meleeChargeTime - _meleeSettings._heavyTimeCutoff) / (_meleeSettings._maxHeavyTime - _meleeSettings._heavyTimeCutoff), Mathf.Epsilon, 1);
 
 		}
 
@@ -781,10 +782,10 @@ public class CharacterCombat : MonoBehaviour {
 		
 		if ((Physics.Raycast (_playerCharacter.ChestTransform.position,
 		                      player.transform.position - transform.position, out hit, 10, _combatLayersToIgnore))) {
-			// A single-bit mask of the hit layer is compared with the whole block mask. The hit
-			// counts as blocked only when the block mask holds exactly that one layer.
+			// A single-bit mask of the hit layer is tested against the whole block mask. The hit
+			// counts as blocked when the block mask holds that layer.
 			int layer = 1 << hit.collider.gameObject.layer;
-			if (layer != _combatBlockLayers) {
+			if ((layer & _combatBlockLayers) == 0) {
 				return (player.transform.position - transform.position).magnitude <= _meleeSettings._meleeRange;
 			}
 		}

@@ -138,6 +138,17 @@ public class CharacterTests : EngineTest
 		Frames(2);
 		Assert.Equal(140f - 65f, p2.Health);
 		Assert.Equal(200f, pcs[0].Health);
+
+		// A hit flashes the second material; deactivating the character cuts the flash short and
+		// puts the skin back.
+		p2.Avatar.MeshRenderer.materials = new[] { new Material { name = "Skin" }, new Material { name = "Flash" } };
+		Seconds(1f);
+		Tap(KeyCode.Z);
+		Frames(2);
+		Assert.StartsWith("Flash", p2.Avatar.MeshRenderer.material.name);
+		p2.gameObject.SetActive(false);
+		p2.gameObject.SetActive(true);
+		Assert.StartsWith("Skin", p2.Avatar.MeshRenderer.material.name);
 	}
 
 	[Fact]
@@ -182,6 +193,8 @@ public class CharacterTests : EngineTest
 		GameObject pillar = null;
 		PlayerCharacter[] pcs = Start(level => pillar = Wall(level, 0.75f, 0.3f));
 		PlayerCharacter p2 = pcs[1];
+		// A block mask of two layers blocks on either of them.
+		SceneBuilder.Set(pcs[0].CharacterCombat, "_combatBlockLayers", (LayerMask)((1 << MatchScene.LevelLayer) | (1 << MatchScene.PlatformLayer)));
 		Place(p2, -1.2f);
 		Frames(3);
 		Tap(KeyCode.Z);

@@ -129,6 +129,15 @@ public class GameTypeTests : EngineTest
 		Seconds(2.5f);
 		Assert.Equal(before[o], pc[o].Player.Score);
 		Assert.True(pc[b].Player.Score >= before[b] + 10);
+
+		// A burning player who dies hides the fire; leaving then passes it to a living player,
+		// who shows it.
+		pc[o].KillPlayerImmediate();
+		Until(() => pc[o].InRespawn, 120);
+		Assert.False(fire.renderer.enabled);
+		Manager.CurrentGameType.PlayerDisconnectedMitigation(pc[o]);
+		Assert.Same(pc[b].transform, fire.transform.parent);
+		Assert.True(fire.renderer.enabled);
 		NoExceptions();
 	}
 

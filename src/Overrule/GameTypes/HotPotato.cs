@@ -106,14 +106,11 @@ namespace Overrule.GameTypes
                 this.display.networkView.RPC("RPCAssignActivePlayer", RPCMode.AllBuffered, current.Player.Name, networkPlayer);
             }
 
-            // A holder still respawning gets the display's renderers hidden.
-            if (pc.InRespawn)
+            // A holder still respawning gets the display's renderers hidden; a living one shows them.
+            var renderers = this.display.GetComponentsInChildren<Renderer>(true);
+            foreach (var componentsInChild in renderers)
             {
-                var renderers = this.display.GetComponentsInChildren<Renderer>(true);
-                foreach (var componentsInChild in renderers)
-                {
-                    componentsInChild.enabled = false;
-                }
+                componentsInChild.enabled = !pc.InRespawn;
             }
 
             this.current.AddPlayerStatus();
