@@ -42,6 +42,8 @@ public class Ball : MonoBehaviour
         this.HolderObject = player.gameObject;
         this.Holder = player;
         this.transform.parent = this.Holder.HandTransform;
+        // A ball caught in flight stops simulating, so it stays in the hand.
+        this.rigidbody.isKinematic = true;
         this._lastTouchedBy = player;
 
         // OnCaptured fires only after Holder, parent and LastTouchedBy are all set.

@@ -67,7 +67,7 @@ public class GameplayCamera : MonoBehaviour
         this._timTillUpdatePos -= Time.deltaTime;
 
         // Start values of +-100 assume players stay within that range; with nobody tracked, min
-        // stays above max.
+        // stays above max and the camera holds its position.
         float minX = 100;
         float maxX = -100;
 
@@ -125,7 +125,7 @@ public class GameplayCamera : MonoBehaviour
             }
         }
 
-        if (this._timTillUpdatePos <= 0)
+        if (this._timTillUpdatePos <= 0 && minX <= maxX)
         {
             #region MoveCamera
 

@@ -175,6 +175,8 @@ public class Oddball : NetworkMonoBehaviour
         this.transform.parent = playerCharacter.HandTransform;
         this.transform.localRotation = Quaternion.identity;
         this.transform.localPosition = Vector3.zero;
+        // A ball caught in flight stops simulating, so it stays in the hand.
+        this.rigidbody.isKinematic = true;
 
         ManualSingleton<SoundManager>.Instance.Play("SwagBagPickUp", SoundManager.Channel.FX);
 

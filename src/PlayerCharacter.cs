@@ -550,6 +550,8 @@ public class PlayerCharacter : MonoBehaviour
             if (vetoIndex >= 0 && ManualSingleton<GameplayManager>.Instance.ApplyVeto(this, (_ruleChanges[vetoIndex] as Veto)))
             {
                 _ruleChanges.RemoveAt(vetoIndex);
+                if (vetoIndex < _selectedRuleIndex)
+                    _selectedRuleIndex--;
                 _selectedRuleIndex = (_selectedRuleIndex < _ruleChanges.Count ? _selectedRuleIndex : (_ruleChanges.Count == 0 ? 0 : _selectedRuleIndex - 1));
                 return true;
             }
@@ -561,6 +563,8 @@ public class PlayerCharacter : MonoBehaviour
     {
         int vetoIndex = GetVetoIndex();
         _ruleChanges.RemoveAt(vetoIndex);
+        if (vetoIndex < _selectedRuleIndex)
+            _selectedRuleIndex--;
         _selectedRuleIndex = (_selectedRuleIndex < _ruleChanges.Count ? _selectedRuleIndex : (_ruleChanges.Count == 0 ? 0 : _selectedRuleIndex - 1));
     }
 

@@ -63,7 +63,7 @@ public class Projectile : NetworkMonoBehaviour {
 	
 	/// <summary>
 	/// Keeps newest-first order; a state not newer than index 0 (late or duplicate packet) is
-	/// dropped, though the count still grows.
+	/// dropped and not counted.
 	/// </summary>
 	private void saveState(double time, Vector3 position) {
 		State newState = new State(time,position);
@@ -75,6 +75,9 @@ public class Projectile : NetworkMonoBehaviour {
 				_states[i] = _states[i-1];
 			}
 			_states[0] = newState;
+		}
+		else {
+			return;
 		}
 		
 		_stateCount2 = Mathf.Min(_stateCount2 + 1,_states.Length);
@@ -175,8 +178,8 @@ public class Projectile : NetworkMonoBehaviour {
 				// Skips layers set to ignore this one, the shot's own collider and triggers.
 				if(!(Physics.GetIgnoreLayerCollision(c.gameObject.layer,gameObject.layer)) && c.collider != collider && !c.isTrigger){
 					// Inside the grace window the owner blocks the whole check, even if another
-					// collider also overlaps.
-					if ( c.collider == _ownerPlayerCharacter.collider && _timeRemainingInIgnoreOwnCollision >= 0.0f ) {
+					// collider also overlaps; a shot bounced back may hit its owner at once.
+					if ( c.collider == _ownerPlayerCharacter.collider && !_canCollideWithOwner && _timeRemainingInIgnoreOwnCollision >= 0.0f ) {
 						return false;
 					} else {
 						// A shot hitting another shot sets that one off as well.

@@ -75,6 +75,7 @@ public class GameTypeTests : EngineTest
 		Enter(pc[1], bag);
 		Frames(2);
 		Assert.Same(pc[1], bag.Holder);
+		Assert.True(bag.rigidbody.isKinematic, "a bag caught in flight stops simulating");
 		pc[1].KillPlayerImmediate();
 		Frames(2);
 		Assert.Null(bag.Holder);
@@ -165,6 +166,10 @@ public class GameTypeTests : EngineTest
 		Enter(ball, hoops[1]);
 		Frames(2);
 		Assert.Equal(new[] { 0, 5 }, Scores(pc));
+		Enter(pc[0], ball);
+		Frames(2);
+		Assert.Same(pc[0], ball.Holder);
+		Assert.True(ball.rigidbody.isKinematic, "a ball caught in flight stops simulating");
 		NoExceptions();
 	}
 

@@ -168,9 +168,12 @@ namespace Overrule.GameTypes
                 else
                 {
                     // The holder is cached because ReleaseToWorld may clear Holder, and the toss
-                    // still needs its movement.
+                    // still needs its movement. A holder that is gone has no status or movement.
                     var holder = this.ball.Holder;
-                    this.ball.Holder.RemovePlayerStatus();
+                    if (holder)
+                    {
+                        holder.RemovePlayerStatus();
+                    }
                     this.ball.ReleaseToWorld();
 
                     var collider = this.ball.rigidbody;
@@ -179,7 +182,7 @@ namespace Overrule.GameTypes
                     // Sleep and WakeUp reset the body before the new velocity is set.
                     collider.Sleep();
                     collider.WakeUp();
-                    collider.velocity = new Vector3(holder.CharacterMovement.DirectionInX + holder.CharacterMovement.HorizontalVelocity, 3, 0);
+                    collider.velocity = holder ? new Vector3(holder.CharacterMovement.DirectionInX + holder.CharacterMovement.HorizontalVelocity, 3, 0) : new Vector3(0, 3, 0);
                 }
             }
         }
