@@ -75,6 +75,7 @@ public class GameTypeTests : EngineTest
 		Enter(pc[1], bag);
 		Frames(2);
 		Assert.Same(pc[1], bag.Holder);
+		Assert.True(bag.rigidbody.isKinematic, "a bag caught in flight stops simulating");
 		pc[1].KillPlayerImmediate();
 		Frames(2);
 		Assert.Null(bag.Holder);
@@ -129,6 +130,15 @@ public class GameTypeTests : EngineTest
 		Seconds(2.5f);
 		Assert.Equal(before[o], pc[o].Player.Score);
 		Assert.True(pc[b].Player.Score >= before[b] + 10);
+
+		// A burning player who dies hides the fire; leaving then passes it to a living player,
+		// who shows it.
+		pc[o].KillPlayerImmediate();
+		Until(() => pc[o].InRespawn, 120);
+		Assert.False(fire.renderer.enabled);
+		Manager.CurrentGameType.PlayerDisconnectedMitigation(pc[o]);
+		Assert.Same(pc[b].transform, fire.transform.parent);
+		Assert.True(fire.renderer.enabled);
 		NoExceptions();
 	}
 
@@ -156,6 +166,10 @@ public class GameTypeTests : EngineTest
 		Enter(ball, hoops[1]);
 		Frames(2);
 		Assert.Equal(new[] { 0, 5 }, Scores(pc));
+		Enter(pc[0], ball);
+		Frames(2);
+		Assert.Same(pc[0], ball.Holder);
+		Assert.True(ball.rigidbody.isKinematic, "a ball caught in flight stops simulating");
 		NoExceptions();
 	}
 
