@@ -396,14 +396,15 @@ public class GameLoadAdditive : MonoBehaviour
 
             // The card flips only when the shown number differs from the current second, and only
             // for seconds above zero; the new number is set at half spin when the card is edge-on,
-            // then the matching voice line plays. The flip's waits also hold the loop, so the
-            // timer runs down in bigger steps during them.
+            // then the matching voice line plays. The flip's waits hold the loop, so their time is
+            // taken off the timer.
             if (seconds > 0 && seconds != float.Parse(countdownCard.GetComponentInChildren<TextMesh>().text))
             {
                 LeanTween.rotateAround(countdownCard.gameObject, Vector3.up, 360f, cardSpinToFrontTime);
                 yield return new WaitForSeconds(cardSpinToFrontTime / 2);
                 countdownCard.GetComponentInChildren<TextMesh>().text = (seconds == 0)? "1" : seconds.ToString();
                 yield return new WaitForSeconds(cardSpinToFrontTime / 2);
+                countdownTime -= cardSpinToFrontTime;
                 ManualSingleton<SoundManager>.Instance.PlaySpeech(VOHandles[seconds - 1] + ":Countdown" + seconds);
             }
 
@@ -425,11 +426,11 @@ public class GameLoadAdditive : MonoBehaviour
     private void RPCPlayerLeftParty(NetworkPlayer netPlayer)
     {
 
-        // Each character's player is cast to RemotePlayer; only the server destroys the network
-        // object.
+        // Only characters of RemotePlayers can belong to the peer; only the server destroys the
+        // network object.
         foreach (PlayerCharacter p in ManualSingleton<GameplayManager>.Instance.PlayerCharacters)
         {
-            if (((RemotePlayer)p.Player).networkPlayer == netPlayer)
+            if (p.Player is RemotePlayer && ((RemotePlayer)p.Player).networkPlayer == netPlayer)
             {
                 string replacementName = p.Player.Name;
                 ManualSingleton<GameplayManager>.Instance.RemovePlayerCharacter(p);

@@ -56,11 +56,11 @@ public class HostMitigationUI : MonoBehaviour {
     
     private void IndicatorSpinOnComplete()
     {
-        // The loop stops once the connecting container is hidden. The flag stays set, so a new
-        // ServerLost call does not restart the spin.
+        // The loop stops once the connecting container is hidden. The flag is cleared, so a new
+        // ServerLost call starts the spin again.
+        indicatorIsSpinning = false;
         if( _connectingIndicatorContainer.gameObject.activeInHierarchy )
         {
-            indicatorIsSpinning = false;
             MakeConnectingIndicatorSpin();
         }
     }

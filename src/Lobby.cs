@@ -167,7 +167,7 @@ public class Lobby : ManualSingleton<Lobby>
 
         if (!add)
         {
-            networkView.RPC("RPCRemoveRemotePlayer", RPCMode.Others, Network.player, playerName);
+            networkView.RPC("RPCRemoveRemotePlayer", RPCMode.Others, player, playerName);
         }
     }
 

@@ -181,6 +181,8 @@ public class NetworkManager : ManualSingleton<NetworkManager>
 		else if (_currentNetworkState == NetworkState.DISCONNECTED)   // was above or client
 		{
 			_currentNetworkState = NetworkState.MIT_SERVER;
+			// The peer list is built again under the new identities, this host first.
+			networkView.RPC ("RPCSendNetworkPlayerData", RPCMode.AllBuffered, Network.player);
 			
 			// Each player this machine owned under its old identity is announced again under the
 			// new Network.player, so peers can re-point those characters.
@@ -233,7 +235,8 @@ public class NetworkManager : ManualSingleton<NetworkManager>
 		{
 			_currentNetworkState = NetworkState.DISCONNECTED;
 			//We are at fault!
-			Environment.NetworkServices.LeaveLobby();
+			if (Environment.NetworkServices != null)
+				Environment.NetworkServices.LeaveLobby();
 		}
 		else if (_currentNetworkState == NetworkState.MIT_CLIENT)
 		{
@@ -284,6 +287,8 @@ public class NetworkManager : ManualSingleton<NetworkManager>
 					StartCoroutine (tryToConnect ());
 				}
 			}
+			// The identities change on reconnect; the new host sends the list again.
+			networkPlayers.Clear ();
 		}
 	}
 
@@ -365,7 +370,7 @@ public class NetworkManager : ManualSingleton<NetworkManager>
 
 	void OnPlayerConnected(NetworkPlayer player)
 	{
-		if (_currentNetworkState == NetworkState.CS_SERVER)
+		if (_currentNetworkState == NetworkState.CS_SERVER || _currentNetworkState == NetworkState.MIT_SERVER)
 		{
 			//send to new player the server player list.
 			networkView.RPC ("RPCSendNetworkPlayerData", RPCMode.AllBuffered, player);
@@ -378,7 +383,10 @@ public class NetworkManager : ManualSingleton<NetworkManager>
 		// to 1.
 		Time.timeScale = 0;
 		_currentNetworkState = NetworkState.DISCONNECTED;
-		Environment.NetworkServices.LeaveLobby();
+		if (Environment.NetworkServices != null)
+			Environment.NetworkServices.LeaveLobby();
+		else
+			Network.Disconnect();
 		QuitGameDialog dialog = QuitGameDialog.ShowDialog( Ralritor.Localisation.LocalisedText(title), Ralritor.Localisation.LocalisedText( desc ), QuitGameDialog.iconSprites.warning, QuitGameDialog.exitOptions.justConfirm, true );
 		dialog.ConfirmInputEvent += BackToCharacterSelect;
 		dialog.CancelInputEvent += BackToCharacterSelect;
@@ -430,7 +438,10 @@ public class NetworkManager : ManualSingleton<NetworkManager>
 		Network.isMessageQueueRunning = false;
 		Network.RemoveRPCsInGroup (0);
 
-		Environment.NetworkServices.LeaveLobby();
+		if (Environment.NetworkServices != null)
+			Environment.NetworkServices.LeaveLobby();
+		else
+			Network.Disconnect();
 
 		ManualSingleton<PlayerManager>.Instance.clearPlayers (); // all players have been removed by host - shouldnt happen
 		QuitGameDialog dialog = QuitGameDialog.ShowDialog( Ralritor.Localisation.LocalisedText("networkerror_allplayersleft_title"), Ralritor.Localisation.LocalisedText("networkerror_allplayersleft_message"), 

@@ -99,6 +99,8 @@ public class NetworkedPlayerCharacter : PlayerCharacter
                 _states[i] = _states[i-1];
             }
             _states[0] = state;
+        } else {
+            return;
         }
         _stateCount = Mathf.Min( _stateCount + 1, _states.Length );
 

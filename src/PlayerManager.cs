@@ -58,7 +58,7 @@ public class PlayerManager : ManualSingleton<PlayerManager>
     public Player AddPlayer(string name, Ralritor.InputType inputType)
     {
         Debug.Log("Adding player...");
-        if (!players.Exists((p => p.InputType == inputType && p.Name == name)))
+        if (!players.Exists((p => p.InputType == inputType && p.Name == name)) && GetAvailablePlayerSlotCount() > 0)
         {
             Player player = new Player(name, inputType, nextAvailablePlayerNumber());
             players.Add(player);
@@ -71,8 +71,8 @@ public class PlayerManager : ManualSingleton<PlayerManager>
     public Player AddPlayer(int inputDeviceNumber)
     {
         var nextName = GetNewPlayerName();
-		// Refuses a new player if the device or the generated name is already taken.
-		if (!players.Exists((p => p.DeviceNumber == inputDeviceNumber || p.Name == nextName)))
+		// Refuses a new player if the device or the generated name is already taken, or no slot is free.
+		if (!players.Exists((p => p.DeviceNumber == inputDeviceNumber || p.Name == nextName)) && GetAvailablePlayerSlotCount() > 0)
 		{
 			Player player = new Player(nextName, inputDeviceNumber, nextAvailablePlayerNumber());
             players.Add(player);
@@ -87,7 +87,7 @@ public class PlayerManager : ManualSingleton<PlayerManager>
 	public RemotePlayer AddRemotePlayer(NetworkPlayer netPlayer, string name, Ralritor.InputType inputType)
 	{
 
-		if ( GetRemotePlayer (netPlayer, name) == null)
+		if ( GetRemotePlayer (netPlayer, name) == null && GetAvailablePlayerSlotCount() > 0)
 		{
 			RemotePlayer player = new RemotePlayer(netPlayer, name, inputType, nextAvailablePlayerNumber());
 			// -99 marks that the player has no local input device.
@@ -102,7 +102,8 @@ public class PlayerManager : ManualSingleton<PlayerManager>
 	public RemotePlayer AddRemotePlayer(int inputDeviceNumber)
 	{
 		var nextName = GetNewPlayerName();
-		if (!players.Exists((p => (p.DeviceNumber == inputDeviceNumber || p.Name == nextName) && Network.player == ((RemotePlayer)p).networkPlayer)))
+		// A player that is not a RemotePlayer is on this machine.
+		if (!players.Exists((p => (p.DeviceNumber == inputDeviceNumber || p.Name == nextName) && (!(p is RemotePlayer) || Network.player == ((RemotePlayer)p).networkPlayer))) && GetAvailablePlayerSlotCount() > 0)
 		{
 			Debug.Log("ADD REMOTE PLAYER");
 			RemotePlayer player = new RemotePlayer(Network.player, nextName, inputDeviceNumber, nextAvailablePlayerNumber());
@@ -131,10 +132,10 @@ public class PlayerManager : ManualSingleton<PlayerManager>
 
 	public RemotePlayer GetRemotePlayer(NetworkPlayer owner, string playerName)
 	{
-		foreach (RemotePlayer p in players)
+		foreach (Player p in players)
 		{
-			if (p.networkPlayer == owner && p.Name == playerName)
-				return p;
+			if (p is RemotePlayer && ((RemotePlayer)p).networkPlayer == owner && p.Name == playerName)
+				return (RemotePlayer)p;
 		}
 		return null;
 	}
@@ -174,12 +175,16 @@ public class PlayerManager : ManualSingleton<PlayerManager>
 		//reset the slot number
 		_availablePlayerSlots [player.Number-1] = true;
         // The slot is freed even if the player was not in the list.
-        return players.Remove(player);
+        bool success = players.Remove(player);
+		playerListUpdated ();
+        return success;
     }
 
     public bool RemovePlayer(string name, int deviceNumber)
     {
 		Player player = GetPlayer (name, deviceNumber);
+		if (player == null)
+			return false;
 		_availablePlayerSlots [player.Number-1] = true;
         bool success = players.RemoveAll((p => p.Name == name && p.DeviceNumber == deviceNumber)) >= 1;
 		playerListUpdated ();
@@ -189,9 +194,13 @@ public class PlayerManager : ManualSingleton<PlayerManager>
     public bool RemovePlayer(string name, Ralritor.InputType inputType)
     {
 		Player player = GetPlayer (name, inputType);
+		if (player == null)
+			return false;
 		//reset the slot number
 		_availablePlayerSlots [player.Number - 1] = true;
-        return players.RemoveAll((p => p.Name == name && p.InputType == inputType)) >= 1;
+        bool success = players.RemoveAll((p => p.Name == name && p.InputType == inputType)) >= 1;
+		playerListUpdated ();
+        return success;
     }
 
     public void clearPlayers()
@@ -292,10 +301,12 @@ public class PlayerManager : ManualSingleton<PlayerManager>
 	{
 		// Counts distinct owning connections, e.g. three players on two machines gives 2.
 		List<NetworkPlayer> uniqueConnections = new List<NetworkPlayer> ();
-		foreach (RemotePlayer p in Players)
+		foreach (Player p in Players)
 		{
-			if (!uniqueConnections.Contains (p.networkPlayer))
-				uniqueConnections.Add (p.networkPlayer);
+			// A player that is not a RemotePlayer (yet) is on this machine.
+			NetworkPlayer owner = p is RemotePlayer ? ((RemotePlayer)p).networkPlayer : Network.player;
+			if (!uniqueConnections.Contains (owner))
+				uniqueConnections.Add (owner);
 		}
 		return uniqueConnections.Count;
 	}

@@ -37,10 +37,11 @@ public class RemoteMenuInput : MenuInput {
 					networkView.RPC("RPCUpdateSeverInputs", RPCMode.Server, serverHInput, serverVInput, serverSelect, serverDeselect, serverContextX, serverContextY);
 				}
 			}
+
+			// Only inputs read this frame are processed, so none held from before a block acts during it.
+			if (Network.isServer)
+				ProcessInputs(serverHInput, serverVInput, serverSelect, serverDeselect, serverContextX, serverContextY);
 		}
-		
-		if (Network.isServer && Network.player == _owner)
-			ProcessInputs(serverHInput, serverVInput, serverSelect, serverDeselect, serverContextX, serverContextY);
 	}
 	
 	[RPC]

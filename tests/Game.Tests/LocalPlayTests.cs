@@ -275,6 +275,24 @@ public class LocalPlayTests : EngineTest, IDisposable
 		Assert.Equal(pads[3].SortOrder, PlayerManager.Instance.PlayerFromNumber(2).DeviceNumber);
 		Assert.Empty(_faults);
 	}
+
+	[Fact]
+	public void PlayerManagerKeepsLocalBesideRemotePlayersAndRefusesAFifth()
+	{
+		EnterCharacterSelect();
+		Press(KeyCode.Return);
+		PlayerManager manager = PlayerManager.Instance;
+		Player local = Players[0];
+		// A local player sits beside remote ones (as while a lobby goes online); its device stays its own.
+		Assert.NotNull(manager.AddRemotePlayer(Network.player, "Guest", Ralritor.InputType.Remote));
+		Assert.Null(manager.AddRemotePlayer(local.DeviceNumber));
+		Assert.False(manager.RemovePlayer("Nobody", local.DeviceNumber));
+		Assert.False(manager.RemovePlayer("Nobody", Ralritor.InputType.Keyboard));
+		Assert.NotNull(manager.AddPlayer("Third", Ralritor.InputType.Keyboard));
+		Assert.NotNull(manager.AddPlayer("Fourth", Ralritor.InputType.Keyboard));
+		Assert.Null(manager.AddPlayer("Fifth", Ralritor.InputType.Keyboard));
+		Assert.Equal(new[] { 1, 2, 3, 4 }, Players.Select(p => p.Number));
+	}
 	#endregion
 
 	#region Match settings editor

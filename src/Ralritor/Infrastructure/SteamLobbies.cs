@@ -176,7 +176,10 @@ namespace Ralritor.Infrastructure
             if (ManualSingleton<NetworkManager>.Instance.CurrentNetworkState == NetworkManager.NetworkState.OFFLINE)
             {
                 NetworkingFail("networkerror_failedtoconnect_title", "networkerror_failedtoconnect_message");
-                charSelectLogic.OnServerConnectionFailed();
+                if (charSelectLogic)
+                {
+                    charSelectLogic.OnServerConnectionFailed();
+                }
                 LeaveLobby();
             }
         }
@@ -223,6 +226,7 @@ namespace Ralritor.Infrastructure
             else
             {
                 Debug.Log("Lobby created but closing lobby in OnLobbyCreated() as no longer needed");
+                currentLobbyID = new CSteamID(param.m_ulSteamIDLobby);
                 LeaveLobby();
             }
         }
@@ -263,6 +267,8 @@ namespace Ralritor.Infrastructure
 
             if (device == null)
             {
+                NatUtility.DeviceFound -= NatUtility_DeviceFound;
+                NatUtility.DeviceLost -= NatUtility_DeviceLost;
                 NatUtility.DeviceFound += NatUtility_DeviceFound;
                 NatUtility.DeviceLost += NatUtility_DeviceLost;
                 NatUtility.StartDiscovery();
@@ -490,6 +496,8 @@ namespace Ralritor.Infrastructure
 
         void OnDestroy()
         {
+            NatUtility.DeviceFound -= NatUtility_DeviceFound;
+            NatUtility.DeviceLost -= NatUtility_DeviceLost;
             if (GameServerInit)
             {
                 GameServer.Shutdown();
@@ -512,7 +520,11 @@ namespace Ralritor.Infrastructure
         {
             Debug.Log("[SteamLobbies] Lobby enter");
 
-            currentLobbyID = new CSteamID(param.m_ulSteamIDLobby);
+            // 1 is k_EChatRoomEnterResponseSuccess; a refused entry leaves this client outside the lobby.
+            if (param.m_EChatRoomEnterResponse == 1)
+            {
+                currentLobbyID = new CSteamID(param.m_ulSteamIDLobby);
+            }
         }
 
         public void ServerDropped()
