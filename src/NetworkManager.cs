@@ -385,8 +385,6 @@ public class NetworkManager : ManualSingleton<NetworkManager>
 		_currentNetworkState = NetworkState.DISCONNECTED;
 		if (Environment.NetworkServices != null)
 			Environment.NetworkServices.LeaveLobby();
-		else
-			Network.Disconnect();
 		QuitGameDialog dialog = QuitGameDialog.ShowDialog( Ralritor.Localisation.LocalisedText(title), Ralritor.Localisation.LocalisedText( desc ), QuitGameDialog.iconSprites.warning, QuitGameDialog.exitOptions.justConfirm, true );
 		dialog.ConfirmInputEvent += BackToCharacterSelect;
 		dialog.CancelInputEvent += BackToCharacterSelect;
@@ -440,8 +438,6 @@ public class NetworkManager : ManualSingleton<NetworkManager>
 
 		if (Environment.NetworkServices != null)
 			Environment.NetworkServices.LeaveLobby();
-		else
-			Network.Disconnect();
 
 		ManualSingleton<PlayerManager>.Instance.clearPlayers (); // all players have been removed by host - shouldnt happen
 		QuitGameDialog dialog = QuitGameDialog.ShowDialog( Ralritor.Localisation.LocalisedText("networkerror_allplayersleft_title"), Ralritor.Localisation.LocalisedText("networkerror_allplayersleft_message"), 
