@@ -251,15 +251,12 @@ public class CampaignTests : EngineTest
 	{
 		Start();
 		PlayerManager.Instance.AddPlayer(0).CharacterDefinition = Config.Instance.GetCharacterDefinition("AntiHero");
-		System.Collections.Generic.List<string> faults = new System.Collections.Generic.List<string>();
-		System.Action<string> onLog = line => { if (line.StartsWith("Exception")) faults.Add(line); };
-		EngineHost.Log += onLog;
+		MatchScene.Errors.Clear();
 		Application.LoadLevel("SPResults");
 		Seconds(2f);
-		EngineHost.Log -= onLog;
 		Assert.False(Object.FindObjectOfType<SinglePlayerResultsLogic>().transform.Find("Stat0").gameObject.activeSelf);
 		Assert.False(ManualSingleton<ChallengeManager>.Exists());
-		Assert.Empty(faults);
+		Assert.Empty(MatchScene.Errors);
 	}
 
 	[Fact]

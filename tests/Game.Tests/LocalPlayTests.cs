@@ -52,7 +52,7 @@ public class LocalPlayTests : EngineTest, IDisposable
 		Frames(1);
 	}
 
-	private static InputDevice Pad()
+	internal static InputDevice Pad()
 	{
 		InputDevice pad = new InputDevice("Pad");
 		InControl.InputManager.AttachDevice(pad);
