@@ -9,8 +9,8 @@ using System.Collections.Generic;
 /// </summary>
 public class SoundManager : ManualSingleton<SoundManager>
 {
-	// The numbers index ChannelVolumes and ChannelDucks (the settings menu writes 0, 3 and 2
-	// directly). No caller uses 1, so it has no name but keeps its slot in the arrays.
+	// The numbers index ChannelVolumes and ChannelDucks. No caller uses 1, so it has no name but
+	// keeps its slot in the arrays.
 	public enum Channel
 	{
 		Music = 0,

@@ -47,19 +47,19 @@ namespace Ralritor.Overruled.SettingsMenu
 			List<UIMenuItem> setupMenuItems = new List<UIMenuItem>();
 
 			// Music
-			_musicVolumeItem.Progress = ManualSingleton<SoundManager>.Instance.ChannelVolumes[0];
+			_musicVolumeItem.Progress = ManualSingleton<SoundManager>.Instance.ChannelVolumes[(int)SoundManager.Channel.Music];
 			// Channel 0 is music here, 3 is effects and 2 is voice-over. SaveSounds and
 			// RevertSounds use the same indices, so change all of them together.
 			_musicVolumeItem.OnProgressChanged += OnMusicVolumeChanged;
 			setupMenuItems.Add(_musicVolumeItem);
 
 			// SFX
-			_effectsVolumeItem.Progress = ManualSingleton<SoundManager>.Instance.ChannelVolumes[3];
+			_effectsVolumeItem.Progress = ManualSingleton<SoundManager>.Instance.ChannelVolumes[(int)SoundManager.Channel.FX];
 			_effectsVolumeItem.OnProgressChanged += OnEffectsVolumeChanged;
 			setupMenuItems.Add(_effectsVolumeItem);
 
 			// Vo
-			_voiceOverVolumeItem.Progress = ManualSingleton<SoundManager>.Instance.ChannelVolumes[2];
+			_voiceOverVolumeItem.Progress = ManualSingleton<SoundManager>.Instance.ChannelVolumes[(int)SoundManager.Channel.VO];
 			_voiceOverVolumeItem.OnProgressChanged += OnVoiceOverVolumeChanged;
 			setupMenuItems.Add(_voiceOverVolumeItem);
 
@@ -160,14 +160,14 @@ namespace Ralritor.Overruled.SettingsMenu
 
 		void OnVoiceOverVolumeChanged(BarMenuItem obj)
 		{
-			ManualSingleton<SoundManager>.Instance.ChannelVolumes[2] = obj.Progress;
+			ManualSingleton<SoundManager>.Instance.ChannelVolumes[(int)SoundManager.Channel.VO] = obj.Progress;
 			VOVolumeChangeSound();
 			soundSettingHasChanged = true;
 		}
 
 		void OnEffectsVolumeChanged(BarMenuItem obj)
 		{
-			ManualSingleton<SoundManager>.Instance.ChannelVolumes[3] = obj.Progress;
+			ManualSingleton<SoundManager>.Instance.ChannelVolumes[(int)SoundManager.Channel.FX] = obj.Progress;
 			// The clip compares against the saved volume, not the previous step. With a saved 0.5,
 			// moving from 0.8 to 0.7 still plays MenuForward.
 			SFXVolumeChangeSound(obj.Progress);
@@ -176,7 +176,7 @@ namespace Ralritor.Overruled.SettingsMenu
 
 		void OnMusicVolumeChanged(BarMenuItem obj)
 		{
-			ManualSingleton<SoundManager>.Instance.ChannelVolumes[0] = obj.Progress;
+			ManualSingleton<SoundManager>.Instance.ChannelVolumes[(int)SoundManager.Channel.Music] = obj.Progress;
 			soundSettingHasChanged = true;
 		}
 
@@ -277,9 +277,9 @@ namespace Ralritor.Overruled.SettingsMenu
 		/// </summary>
 		void SaveSounds()
 		{
-			savedVolumeMusic = ManualSingleton<SoundManager>.Instance.ChannelVolumes[0];
-			savedVolumeSFX = ManualSingleton<SoundManager>.Instance.ChannelVolumes[3];
-			savedVolumeVO = ManualSingleton<SoundManager>.Instance.ChannelVolumes[2];
+			savedVolumeMusic = ManualSingleton<SoundManager>.Instance.ChannelVolumes[(int)SoundManager.Channel.Music];
+			savedVolumeSFX = ManualSingleton<SoundManager>.Instance.ChannelVolumes[(int)SoundManager.Channel.FX];
+			savedVolumeVO = ManualSingleton<SoundManager>.Instance.ChannelVolumes[(int)SoundManager.Channel.VO];
 
 			// Save only when setting has changed
 			if (soundSettingHasChanged)
@@ -292,9 +292,9 @@ namespace Ralritor.Overruled.SettingsMenu
 
 		public void RevertSounds()
 		{
-			ManualSingleton<SoundManager>.Instance.ChannelVolumes[0] = savedVolumeMusic;
-			ManualSingleton<SoundManager>.Instance.ChannelVolumes[3] = savedVolumeSFX;
-			ManualSingleton<SoundManager>.Instance.ChannelVolumes[2] = savedVolumeVO;
+			ManualSingleton<SoundManager>.Instance.ChannelVolumes[(int)SoundManager.Channel.Music] = savedVolumeMusic;
+			ManualSingleton<SoundManager>.Instance.ChannelVolumes[(int)SoundManager.Channel.FX] = savedVolumeSFX;
+			ManualSingleton<SoundManager>.Instance.ChannelVolumes[(int)SoundManager.Channel.VO] = savedVolumeVO;
 		}
 
 		private void FocusedItemNext()
