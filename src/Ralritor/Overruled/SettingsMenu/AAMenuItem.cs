@@ -75,12 +75,12 @@ namespace Ralritor.Overruled.SettingsMenu
         private void NextAntiAliasing()
         {
             // build this dynamically if possible so I don't have to edit it for additional AAs.
-            var aaNames = (AntiAliasingLevel[])System.Enum.GetValues(typeof(AntiAliasingLevel));
+            var levels = (AntiAliasingLevel[])System.Enum.GetValues(typeof(AntiAliasingLevel));
             // An unmatched current value is treated as index 0, so Next lands on the second level.
             int index = 0;
-            for (int i = 0; i < aaNames.Length; i++)
+            for (int i = 0; i < levels.Length; i++)
             {
-                if (aaNames[i] == AntiAliasing)
+                if (levels[i] == AntiAliasing)
                 {
                     index = i;
                     break;
@@ -88,24 +88,24 @@ namespace Ralritor.Overruled.SettingsMenu
             }
 
             index++;
-            if (index >= aaNames.Length)
+            if (index >= levels.Length)
             {
                 index = 0;
             }
 
-            AntiAliasing = aaNames[index];
+            AntiAliasing = levels[index];
         }
 
         private void PreviousAntiAliasing()
         {
             // build this dynamically if possible so I don't have to edit it for additional AAs.
-            var aaNames = (AntiAliasingLevel[])System.Enum.GetValues(typeof(AntiAliasingLevel));
+            var levels = (AntiAliasingLevel[])System.Enum.GetValues(typeof(AntiAliasingLevel));
             // An unmatched current value is treated as index 0, so Previous wraps to the last
             // level.
             int index = 0;
-            for (int i = 0; i < aaNames.Length; i++)
+            for (int i = 0; i < levels.Length; i++)
             {
-                if (aaNames[i] == AntiAliasing)
+                if (levels[i] == AntiAliasing)
                 {
                     index = i;
                     break;
@@ -116,10 +116,10 @@ namespace Ralritor.Overruled.SettingsMenu
 
             if (index < 0)
             {
-                index = aaNames.Length - 1;
+                index = levels.Length - 1;
             }
 
-            AntiAliasing = aaNames[index];
+            AntiAliasing = levels[index];
         }
     }
 }

@@ -71,46 +71,46 @@ namespace Ralritor.Overruled.SettingsMenu
             }
         }
 
-        private void OnVoiceOverVolumeChanged(BarMenuItem obj)
+        private void OnVoiceOverVolumeChanged(BarMenuItem item)
         {
-            SoundManager.Instance.ChannelVolumes[(int)SoundManager.Channel.VO] = obj.Progress;
+            SoundManager.Instance.ChannelVolumes[(int)SoundManager.Channel.VO] = item.Progress;
             VOVolumeChangeSound();
 
             soundSettingHasChanged = true;
         }
 
-        private void OnEffectsVolumeChanged(BarMenuItem obj)
+        private void OnEffectsVolumeChanged(BarMenuItem item)
         {
-            SoundManager.Instance.ChannelVolumes[(int)SoundManager.Channel.FX] = obj.Progress;
-            SFXVolumeChangeSound(obj.Progress);
+            SoundManager.Instance.ChannelVolumes[(int)SoundManager.Channel.FX] = item.Progress;
+            SFXVolumeChangeSound(item.Progress);
 
             soundSettingHasChanged = true;
         }
 
-        private void OnMusicVolumeChanged(BarMenuItem obj)
+        private void OnMusicVolumeChanged(BarMenuItem item)
         {
             // Music duck is reset to 1.0 so the new level can be heard without ducking.
             SoundManager.Instance.SetMusicDuck(1.0f);
-            SoundManager.Instance.ChannelVolumes[(int)SoundManager.Channel.Music] = obj.Progress;
+            SoundManager.Instance.ChannelVolumes[(int)SoundManager.Channel.Music] = item.Progress;
 
             soundSettingHasChanged = true;
         }
 
         private void SFXVolumeChangeSound(float newValue)
         {
-            string typeprefix = string.Empty;
+            string clip = string.Empty;
             // Compared against the last saved value, not the previous slider step, so every step
             // above the saved level plays MenuForward.
             if (newValue > savedVolumeSFX)
             {
-                typeprefix = "MenuForward";
+                clip = "MenuForward";
             }
             else
             {
-                typeprefix = "MenuBack";
+                clip = "MenuBack";
             }
 
-            SoundManager.Instance.Play(typeprefix);
+            SoundManager.Instance.Play(clip);
         }
 
         private void VOVolumeChangeSound()

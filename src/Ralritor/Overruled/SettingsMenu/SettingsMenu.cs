@@ -44,50 +44,50 @@ namespace Ralritor.Overruled.SettingsMenu
 
 		private void setupMenuItems()
 		{
-			List<UIMenuItem> setupMenuItems = new List<UIMenuItem>();
+			List<UIMenuItem> items = new List<UIMenuItem>();
 
 			// Music
 			_musicVolumeItem.Progress = ManualSingleton<SoundManager>.Instance.ChannelVolumes[(int)SoundManager.Channel.Music];
 			// Channel 0 is music here, 3 is effects and 2 is voice-over. SaveSounds and
 			// RevertSounds use the same indices, so change all of them together.
 			_musicVolumeItem.OnProgressChanged += OnMusicVolumeChanged;
-			setupMenuItems.Add(_musicVolumeItem);
+			items.Add(_musicVolumeItem);
 
 			// SFX
 			_effectsVolumeItem.Progress = ManualSingleton<SoundManager>.Instance.ChannelVolumes[(int)SoundManager.Channel.FX];
 			_effectsVolumeItem.OnProgressChanged += OnEffectsVolumeChanged;
-			setupMenuItems.Add(_effectsVolumeItem);
+			items.Add(_effectsVolumeItem);
 
 			// Vo
 			_voiceOverVolumeItem.Progress = ManualSingleton<SoundManager>.Instance.ChannelVolumes[(int)SoundManager.Channel.VO];
 			_voiceOverVolumeItem.OnProgressChanged += OnVoiceOverVolumeChanged;
-			setupMenuItems.Add(_voiceOverVolumeItem);
+			items.Add(_voiceOverVolumeItem);
 
 			// save setting incase they exit without applying
 			SaveSounds();
 
 			// Graphics
 			_resolutionItem.CurrentResolution = ManualSingleton<Settings>.Instance.CurrentResolution;
-			setupMenuItems.Add(_resolutionItem);
+			items.Add(_resolutionItem);
 
 			_fullScreenItem.IsFullScreen = ManualSingleton<Settings>.Instance.IsFullScreen;
-			setupMenuItems.Add(_fullScreenItem);
+			items.Add(_fullScreenItem);
 
 			_aaItem.AntiAliasing = ManualSingleton<Settings>.Instance.AntiAliasing;
-			setupMenuItems.Add(_aaItem);
+			items.Add(_aaItem);
 
 			// Language
 			_languageItem.Initialise();
-			setupMenuItems.Add(_languageItem);
+			items.Add(_languageItem);
 
 			_creditItem.OnUsed = this.OnCreditsButton;
-			setupMenuItems.Add(_creditItem);
+			items.Add(_creditItem);
 
 			_applyItem.OnUsed = this.OnApplyButton;
-			setupMenuItems.Add(_applyItem);
+			items.Add(_applyItem);
 
 			// List order sets the up/down navigation order that _currentItemIndex walks.
-			Items = setupMenuItems.ToArray();
+			Items = items.ToArray();
 
 			// Exactly one item is selected: the one at _currentItemIndex.
 			for (int i = 0; i < Items.Length; i++)
@@ -153,30 +153,30 @@ namespace Ralritor.Overruled.SettingsMenu
 
 			// Any change to width, height, refresh rate or fullscreen counts as a graphics change.
 			bool linkedResolutionChanged = prevResolution.height != newResolution.height || prevResolution.refreshRate != newResolution.refreshRate || prevResolution.width != newResolution.width || ManualSingleton<Settings>.Instance.IsFullScreen != _fullScreenItem.IsFullScreen;
-			bool anitaliasResolutionChanged = ManualSingleton<Settings>.Instance.AntiAliasing != _aaItem.AntiAliasing;
+			bool antiAliasingChanged = ManualSingleton<Settings>.Instance.AntiAliasing != _aaItem.AntiAliasing;
 
-			return (linkedResolutionChanged || anitaliasResolutionChanged);
+			return (linkedResolutionChanged || antiAliasingChanged);
 		}
 
-		void OnVoiceOverVolumeChanged(BarMenuItem obj)
+		void OnVoiceOverVolumeChanged(BarMenuItem item)
 		{
-			ManualSingleton<SoundManager>.Instance.ChannelVolumes[(int)SoundManager.Channel.VO] = obj.Progress;
+			ManualSingleton<SoundManager>.Instance.ChannelVolumes[(int)SoundManager.Channel.VO] = item.Progress;
 			VOVolumeChangeSound();
 			soundSettingHasChanged = true;
 		}
 
-		void OnEffectsVolumeChanged(BarMenuItem obj)
+		void OnEffectsVolumeChanged(BarMenuItem item)
 		{
-			ManualSingleton<SoundManager>.Instance.ChannelVolumes[(int)SoundManager.Channel.FX] = obj.Progress;
+			ManualSingleton<SoundManager>.Instance.ChannelVolumes[(int)SoundManager.Channel.FX] = item.Progress;
 			// The clip compares against the saved volume, not the previous step. With a saved 0.5,
 			// moving from 0.8 to 0.7 still plays MenuForward.
-			SFXVolumeChangeSound(obj.Progress);
+			SFXVolumeChangeSound(item.Progress);
 			soundSettingHasChanged = true;
 		}
 
-		void OnMusicVolumeChanged(BarMenuItem obj)
+		void OnMusicVolumeChanged(BarMenuItem item)
 		{
-			ManualSingleton<SoundManager>.Instance.ChannelVolumes[(int)SoundManager.Channel.Music] = obj.Progress;
+			ManualSingleton<SoundManager>.Instance.ChannelVolumes[(int)SoundManager.Channel.Music] = item.Progress;
 			soundSettingHasChanged = true;
 		}
 
@@ -267,7 +267,7 @@ namespace Ralritor.Overruled.SettingsMenu
 			// speech.
 			if (_voSound == null || _voSound.Finished)
 			{
-				_voSound = ManualSingleton<SoundManager>.Instance.PlaySpeech("SettingsVOChange"); ;
+				_voSound = ManualSingleton<SoundManager>.Instance.PlaySpeech("SettingsVOChange");
 			}
 		}
 
