@@ -58,12 +58,12 @@ public class Config : ManualSingleton<Config>
     public void SaveUserMatchSettings()
     {
         //Don't save CUSTOM matchsettings to file, only build and save at runtime
-        bool ContainsCustom = _userMatchSettings.ContainsKey(NonPersistentSettingName);
+        bool containsCustom = _userMatchSettings.ContainsKey(NonPersistentSettingName);
         MatchSettings hold = null;
 
         // The non-persistent entry is taken out for the save and put back afterwards, so it lives
         // for this run only and never reaches the file.
-        if (ContainsCustom)
+        if (containsCustom)
         {
             hold = _userMatchSettings[NonPersistentSettingName];
             _userMatchSettings.Remove(NonPersistentSettingName);
@@ -75,7 +75,7 @@ public class Config : ManualSingleton<Config>
         else
             Debug.Log(string.Format("Failed to save the User's match settings to {0}", UserMatchSettingsPath));
 
-        if (ContainsCustom)
+        if (containsCustom)
         {
             // Restored whether or not the save succeeded, so the in-memory set is unchanged by
             // saving.
@@ -259,18 +259,18 @@ public class Config : ManualSingleton<Config>
 
     public string[] GetUserMatchNames()
     {
-        string[] configNames = new string[_userMatchSettings.Count];
-        _userMatchSettings.Keys.CopyTo(configNames, 0);
+        string[] userNames = new string[_userMatchSettings.Count];
+        _userMatchSettings.Keys.CopyTo(userNames, 0);
 
-        return configNames;
+        return userNames;
     }
 
     public string[] GetRuleChangeHandles()
     {
-        string[] configNames = new string[_configData.RuleDefinitions.Count];
-        _configData.RuleDefinitions.Keys.CopyTo(configNames, 0);
+        string[] handles = new string[_configData.RuleDefinitions.Count];
+        _configData.RuleDefinitions.Keys.CopyTo(handles, 0);
 
-        return configNames;
+        return handles;
     }
 
 

@@ -39,19 +39,19 @@ public class CreditLogic : MonoBehaviour
     {
         TextAsset textCredits = Resources.Load("credits", typeof(TextAsset)) as TextAsset;
 
-        char[] seperator = new char[] { '\n', '\r' };
+        char[] separator = new char[] { '\n', '\r' };
         // Splitting on both '\n' and '\r' with RemoveEmptyEntries means CRLF line endings and
         // blank lines produce no entries.
-        string[] txtParts = textCredits.text.Split(seperator, System.StringSplitOptions.RemoveEmptyEntries);
+        string[] txtParts = textCredits.text.Split(separator, System.StringSplitOptions.RemoveEmptyEntries);
 
         _creditStrings = new List<KeyValuePair<string, List<string>>>();
 
         for (int i = 0; i < txtParts.Length; ++i)
         {
-            seperator = new char[] { ':' };
+            separator = new char[] { ':' };
             // Empty fields are dropped too, so "Art::x" yields the same parts as "Art:x". A line
             // with no ':' becomes a key with an empty value list.
-            string[] subTxtParts = txtParts[i].Split(seperator, System.StringSplitOptions.RemoveEmptyEntries);
+            string[] subTxtParts = txtParts[i].Split(separator, System.StringSplitOptions.RemoveEmptyEntries);
             List<string> values = new List<string>();
 
             for (int j = 1; j < subTxtParts.Length; ++j)

@@ -23,15 +23,15 @@ public class SoundBankMounter : MonoBehaviour
 	{
 		if( !DestroyOnLevelLoad )
 			DontDestroyOnLoad( gameObject );
-		foreach( string sound in BanksToMount )
-			SoundManager.Instance.LoadEventBank( sound );
+		foreach( string bankName in BanksToMount )
+			SoundManager.Instance.LoadEventBank( bankName );
 	}
 	
 	public void OnDestroy()
 	{
 		// Only per-level mounters unload their banks, when the next level load destroys them.
 		if( DestroyOnLevelLoad )
-			foreach( string sound in BanksToMount )
-				SoundManager.Instance.UnloadEventBank( sound );
+			foreach( string bankName in BanksToMount )
+				SoundManager.Instance.UnloadEventBank( bankName );
 	}
 }

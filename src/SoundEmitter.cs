@@ -62,11 +62,11 @@ public class SoundEmitter : MonoBehaviour
 	protected SoundManager.Channel Channel;
 	protected SoundManager.PlaybackFlags Flags;
 
-	float _LocalVolume = 1.0f;
+	float _localVolume = 1.0f;
 	public float LocalVolume
 	{
-		get { return _LocalVolume; }
-		set { _LocalVolume = value; UpdateVolume(); }
+		get { return _localVolume; }
+		set { _localVolume = value; UpdateVolume(); }
 	}
 	
 	public void Awake()

@@ -211,10 +211,10 @@ public class StateMachine : MonoBehaviour
     // Change state immediately to the nominated state. The new state will have its OnEnter invoked if requested.
 	public bool SetCurrentState(string StateName, bool RunScriptOnEnter = true)
 	{
-      	State new_state = GetState(StateName);
-		if (new_state != null)
+      	State newState = GetState(StateName);
+		if (newState != null)
 		{
-            CurrentState = new_state;
+            CurrentState = newState;
             if (RunScriptOnEnter)
                 CurrentState.OnEnter();
 
@@ -293,9 +293,9 @@ public class StateMachine : MonoBehaviour
             if (state == null || state.Events == null)
                 continue;
 
-            foreach (StateEvent send in state.Events)
+            foreach (StateEvent stateEvent in state.Events)
             {
-                Transition transition = send.Transition;
+                Transition transition = stateEvent.Transition;
                 if (transition != null)
                 {
                     transition.TakeTransition = false;

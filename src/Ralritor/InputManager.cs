@@ -45,9 +45,9 @@ namespace Ralritor
             {
                 // Any device other than the keyboard arrows profile counts as a controller. With
                 // only that profile, or no devices at all, this is false.
-                foreach (InputDevice id in InControl.InputManager.Devices)
+                foreach (InputDevice device in InControl.InputManager.Devices)
                 {
-                    if (id.Name != "Keyboard Arrows")
+                    if (device.Name != "Keyboard Arrows")
                     {
                         return true;
                     }
@@ -154,8 +154,8 @@ namespace Ralritor
         /// </summary>
         public float GetAxis(string handle)
         {
-            InputDevice ic = InControl.InputManager.ActiveDevice;
-            return ic.GetControl(internalBindings[handle].GenericInput).Value;
+            InputDevice inputDevice = InControl.InputManager.ActiveDevice;
+            return inputDevice.GetControl(internalBindings[handle].GenericInput).Value;
         }
     }
 }

@@ -199,9 +199,9 @@ namespace Ralritor
 				CurrentLanguage = DefaultLanguage;
 		}
 
-		public static void SetLanguage(SystemLanguage _systemLanguage)
+		public static void SetLanguage(SystemLanguage language)
 		{
-			Localisation.Instance.CurrentLanguage = _systemLanguage.ToString();
+			Localisation.Instance.CurrentLanguage = language.ToString();
 		}
 	}
 }
