@@ -103,9 +103,8 @@ public class Environment : ManualSingleton<Environment>
     {
         // The SteamManager component is added before the lobbies, which rely on Steam being
         // initialised; only the lobbies are returned as the network service.
-        var steamManager = gameObject.AddComponent<SteamManager>();
-        var steamLobbies = gameObject.AddComponent<SteamLobbies>();
-        return steamLobbies;
+        gameObject.AddComponent<SteamManager>();
+        return gameObject.AddComponent<SteamLobbies>();
     }
 
     private ILoadSave getPlatformLoadSave()

@@ -21,8 +21,7 @@ public class ResolutionChangeDialog : BaseDialog
     #region Factory methods
     public static ResolutionChangeDialog ShowDialog()
     {
-        ResolutionChangeDialog dialog = DialogManager.Instance.CreateDialog<ResolutionChangeDialog>();
-        return dialog;
+        return DialogManager.Instance.CreateDialog<ResolutionChangeDialog>();
     }
     #endregion
 

@@ -95,7 +95,7 @@ namespace Ralritor
 			_keyVariantCounters.Clear();
 
 			// Localise every single localised text object
-			var localisedTexts = FindObjectsOfType<UILocalise>() as UILocalise[];
+			var localisedTexts = FindObjectsOfType<UILocalise>();
 			foreach(var localisedText in localisedTexts)
 			{
 				localisedText.Localise();

@@ -34,7 +34,7 @@ namespace Ralritor
 			if ( Localisation.Exists() == false )
 				return;
 
-            UILabel uiLabel = gameObject.GetComponent<UILabel>() as UILabel;
+            UILabel uiLabel = gameObject.GetComponent<UILabel>();
 			if ( uiLabel != null )
 			{
 				if ( string.IsNullOrEmpty(_key) )
@@ -56,7 +56,7 @@ namespace Ralritor
 			}
 			else
 			{
-				TextMesh textMesh = gameObject.GetComponent<TextMesh>() as TextMesh;
+				TextMesh textMesh = gameObject.GetComponent<TextMesh>();
 				if ( textMesh != null )
 				{
 					if ( string.IsNullOrEmpty(_key) )
