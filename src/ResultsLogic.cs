@@ -96,7 +96,7 @@ public class ResultsLogic : MonoBehaviour
         // Start music
         SoundManager.Instance.PlayMusic("MenuMusic", false);
 
-        SoundManager.Instance.ChannelDucks[0] = 0.2f;
+        SoundManager.Instance.ChannelDucks[(int)SoundManager.Channel.Music] = 0.2f;
         
         foreach(var panel in _resultsPanels)
         {
@@ -287,7 +287,7 @@ public class ResultsLogic : MonoBehaviour
                     NetworkManager.Instance.CurrentNetworkState == NetworkManager.NetworkState.DISCONNECTED)
                 {
                     SoundManager.Instance.Play("MenuForward");
-                    SoundManager.Instance.ChannelDucks[0] = 1f;
+                    SoundManager.Instance.ChannelDucks[(int)SoundManager.Channel.Music] = 1f;
                     StartCoroutine(TweenResultsOff());
                 }
                 else
@@ -334,7 +334,7 @@ public class ResultsLogic : MonoBehaviour
         {
             _moveOn = true;
             SoundManager.Instance.Play("MenuForward");
-            SoundManager.Instance.ChannelDucks[0] = 1f;
+            SoundManager.Instance.ChannelDucks[(int)SoundManager.Channel.Music] = 1f;
 
             // Only the server loads the next level; clients just play the sound and wait to
             // follow.

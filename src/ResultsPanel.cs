@@ -166,7 +166,7 @@ public class ResultsPanel : MonoBehaviour
         {
             // Once the victory or tally sound ends, channel 0 is un-ducked, undoing the 0.2 set
             // when the results were configured.
-            SoundManager.Instance.ChannelDucks[0] = 1f;
+            SoundManager.Instance.ChannelDucks[(int)SoundManager.Channel.Music] = 1f;
         }
     }
 }

@@ -129,7 +129,7 @@ public class SinglePlayerResultsLogic : MonoBehaviour
         ManualSingleton<SoundManager>.Instance.PlayMusic("MenuMusic", false);
         // Input stays blocked until the count-up finishes; Update unblocks it.
         ManualSingleton<InputManager>.Instance.BlockInput = true;
-        ManualSingleton<SoundManager>.Instance.ChannelDucks[0] = 0.2f;
+        ManualSingleton<SoundManager>.Instance.ChannelDucks[(int)SoundManager.Channel.Music] = 0.2f;
         configureScoreTiers();
         configurePlayerPodium();
         populateStatsBox();
@@ -323,7 +323,7 @@ public class SinglePlayerResultsLogic : MonoBehaviour
     		_currentTime += Time.deltaTime;
     	}
     	else if(_soundEmitterMain != null && _soundEmitterMain.Finished == true)
-		  ManualSingleton<SoundManager>.Instance.ChannelDucks[0] = 1f;
+		  ManualSingleton<SoundManager>.Instance.ChannelDucks[(int)SoundManager.Channel.Music] = 1f;
     	
     	if(!ManualSingleton<InputManager>.Instance.BlockInput)
 		{ 
@@ -402,7 +402,7 @@ public class SinglePlayerResultsLogic : MonoBehaviour
         }
 		// Restores the music volume ducked to 0.2 in Start, since the screen may be left before
 		// the sting ends.
-		ManualSingleton<SoundManager>.Instance.ChannelDucks[0] = 1f;
+		ManualSingleton<SoundManager>.Instance.ChannelDucks[(int)SoundManager.Channel.Music] = 1f;
 		ManualSingleton<GameStateManager>.Instance.StateMachine.TriggerEvent(eventName);
 	}
 }
