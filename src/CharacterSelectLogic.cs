@@ -339,7 +339,7 @@ public class CharacterSelectLogic : MenuItemSelectBase
 				string _exitTitle = Ralritor.Localisation.LocalisedText("characterselect_exitpopup_title");
 				string _exitText = Ralritor.Localisation.LocalisedText("characterselect_exitpopup_text");
 				QuitGameDialog _quitDialog = QuitGameDialog.ShowDialog(_exitTitle, _exitText, QuitGameDialog.iconSprites.confirm, QuitGameDialog.exitOptions.both,false);
-				_quitDialog.ConfirmInputEvent += new BaseDialog.InputEvent(BackToMainMenu);
+				_quitDialog.ConfirmInputEvent += BackToMainMenu;
 			}
 		}
 

@@ -494,7 +494,7 @@ public class LevelSelectLogic : MenuItemSelectBase
         string title = Localisation.LocalisedText("levelselect_leaveoffline_title");
         string message = Localisation.LocalisedText("levelselect_leaveoffline_message");
         QuitGameDialog dialog = QuitGameDialog.ShowDialog(title, message, QuitGameDialog.iconSprites.confirm, QuitGameDialog.exitOptions.both, true);
-        dialog.ConfirmInputEvent += new BaseDialog.InputEvent(BackToCharacterSelect);
+        dialog.ConfirmInputEvent += BackToCharacterSelect;
     }
 
     private void leaveOnlineDialog()
@@ -502,7 +502,7 @@ public class LevelSelectLogic : MenuItemSelectBase
         string title = Localisation.LocalisedText("levelselect_leaveonline_title");
         string message = Localisation.LocalisedText("levelselect_leaveonline_message");
         QuitGameDialog dialog = QuitGameDialog.ShowDialog(title, message, QuitGameDialog.iconSprites.confirm, QuitGameDialog.exitOptions.both, true);
-        dialog.ConfirmInputEvent += new BaseDialog.InputEvent(LeaveCurrentParty);
+        dialog.ConfirmInputEvent += LeaveCurrentParty;
     }
 
     private void BackToCharacterSelect()

@@ -13,9 +13,7 @@ public class PauseGameDialog : BaseDialog
     #region Factory methods
     public static PauseGameDialog ShowDialog()
     {
-        PauseGameDialog dialog = DialogManager.Instance.CreateDialog<PauseGameDialog>();
-
-        return dialog;
+        return DialogManager.Instance.CreateDialog<PauseGameDialog>();
     }
     #endregion
 

@@ -53,7 +53,7 @@ public class ResultsPanel : MonoBehaviour
         _shelfTop.SetActive(true);
         // The shelf is set to -6.4 and then to -2.2 further down before any frame is drawn; -2.2
         // is the empty-bar position that Update builds on.
-        TransformExtensions.SetY(_shelfTop.transform, - 6.4f);
+        _shelfTop.transform.SetY(-6.4f);
         _playerScore.SetActive(true);
         _pointsBar.gameObject.SetActive(true);
         _scoreDisplay.text = " " + 0;
@@ -67,7 +67,7 @@ public class ResultsPanel : MonoBehaviour
         _pointsBar.GetComponent<SpriteRenderer>().color = player.CharacterDefinition.Colour;
         _shelfTop.GetComponent<SpriteRenderer>().color = player.CharacterDefinition.Colour;
 
-        TransformExtensions.SetY(_shelfTop.transform, - 2.2f);
+        _shelfTop.transform.SetY(-2.2f);
         // The bar starts at 0.2, not zero, so a player with no points still shows a stub.
         _pointsBar.Progress = _barStartConst;
 
@@ -126,7 +126,7 @@ public class ResultsPanel : MonoBehaviour
                 _pointsBar.Progress = ratio;
 
                 // Shelf moves from -2.2 up to 3.86 at a full score, following the bar.
-                TransformExtensions.SetY(_shelfTop.transform, - 2.2f + 6.06f * (addTime / _maxScore));
+                _shelfTop.transform.SetY(-2.2f + 6.06f * (addTime / _maxScore));
 
                 // The shown number refreshes every 0.05 s rather than every frame.
                 if(_updateScoreRate <= 0f)

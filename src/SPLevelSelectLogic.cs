@@ -71,7 +71,7 @@ public class SPLevelSelectLogic : MenuItemSelectBase
 						go.transform.localPosition = Vector3.zero;
 						
 						// Configure transition
-						var lt = go.GetComponent<LevelTransition>() as LevelTransition;
+						var lt = go.GetComponent<LevelTransition>();
 						// The z of the spawned object is kept so the line stays at the container's
 						// depth while x and y come from the campaign data.
 						lt.SetPoints(
@@ -330,7 +330,7 @@ public class SPLevelSelectLogic : MenuItemSelectBase
 		string title = Localisation.LocalisedText("levelselect_leaveoffline_title");
 		string message = Localisation.LocalisedText("levelselect_leaveoffline_message");
 		QuitGameDialog quit = QuitGameDialog.ShowDialog(title, message, QuitGameDialog.iconSprites.confirm, QuitGameDialog.exitOptions.both, true);
-		quit.ConfirmInputEvent += new BaseDialog.InputEvent(BackToCharacterSelect);
+		quit.ConfirmInputEvent += BackToCharacterSelect;
 	}
 	
 	void BackToCharacterSelect()

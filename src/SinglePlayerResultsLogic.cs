@@ -265,7 +265,7 @@ public class SinglePlayerResultsLogic : MonoBehaviour
     		// finish at 3.6 s.
     		var totalScore = (float)GoldScore / _barUpdateTime;
     		
-    		var currentScore = (float)(_currentTime * totalScore );
+    		var currentScore = _currentTime * totalScore;
 
     		// Clamping to the real score is what makes the equality test below fire exactly once
     		// the count reaches it.
