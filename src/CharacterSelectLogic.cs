@@ -592,16 +592,16 @@ public class CharacterSelectLogic : MenuItemSelectBase
 			if(player.CharacterDefinition.Handle == "Random")
 			{
 				DeselectMenuItem(player);
-				CharacterDefinition temp;
+				CharacterDefinition potentialDef;
 				bool found = false;
 				while(!found)
 				{
-					temp = _availableCharacterDefs[UnityEngine.Random.Range(0, _availableCharacterDefs.Count)];
+					potentialDef = _availableCharacterDefs[UnityEngine.Random.Range(0, _availableCharacterDefs.Count)];
 					
 					found = true;
 					for (int j = 0; j < _selectedCharacterDefs.Count; j++) 
 					{
-						if(temp.Handle == _selectedCharacterDefs[j].Handle || temp.Handle == "Random")
+						if(potentialDef.Handle == _selectedCharacterDefs[j].Handle || potentialDef.Handle == "Random")
 						{
 							// Decrementing i here changes which player the outer loop visits next,
 							// not this retry.
@@ -613,7 +613,7 @@ public class CharacterSelectLogic : MenuItemSelectBase
 
 					if(found)
 					{
-						player.CharacterDefinition = temp;
+						player.CharacterDefinition = potentialDef;
 						_activePlayerPanels[player.Number].ToggleSelection(true, player.CharacterDefinition);
 						if(player is RemotePlayer)
 						{
@@ -789,7 +789,7 @@ public class CharacterSelectLogic : MenuItemSelectBase
 	
 	public override void RemovePlayer(MenuInput playerMI)
 	{
-		Player temp = playerMI.Player;
+		Player player = playerMI.Player;
 		if(ManualSingleton<Lobby>.Instance.LobbyLocal)
 		{
 			Destroy(playerMI.gameObject);
@@ -798,23 +798,23 @@ public class CharacterSelectLogic : MenuItemSelectBase
 		{
 			// Online, every player removed here is taken to be a RemotePlayer, and clients are
 			// told to drop the panel before the network object is destroyed.
-			networkView.RPC("RPCRemovePanel",RPCMode.Others,temp.Name,((RemotePlayer)temp).networkPlayer);
+			networkView.RPC("RPCRemovePanel",RPCMode.Others,player.Name,((RemotePlayer)player).networkPlayer);
 			Network.Destroy(playerMI.gameObject);
 		}
 
 		// The selection count drops only when the box was locked, keeping _selectedPlayers equal
 		// to the number of locked boxes; the locked character is freed for the others.
-		if (_activePlayerPanels[temp.Number].BoxLockedDown) 
+		if (_activePlayerPanels[player.Number].BoxLockedDown) 
 		{
-			if (temp.CharacterDefinition.Handle != "Random")
-				_selectedCharacterDefs.Remove(temp.CharacterDefinition);
+			if (player.CharacterDefinition.Handle != "Random")
+				_selectedCharacterDefs.Remove(player.CharacterDefinition);
 			_selectedPlayers--;
-			_activePlayerPanels[temp.Number].CharacterDeselected();
+			_activePlayerPanels[player.Number].CharacterDeselected();
 		}
 
-		_activePlayerPanels[temp.Number].DeactivateSelectionPanel();
-		_activePlayerPanels.Remove(temp.Number);
-		ManualSingleton<Lobby>.Instance.RemovePlayer(temp);
+		_activePlayerPanels[player.Number].DeactivateSelectionPanel();
+		_activePlayerPanels.Remove(player.Number);
+		ManualSingleton<Lobby>.Instance.RemovePlayer(player);
 		UpdateReservedBoxes();
 	}
 
@@ -878,15 +878,15 @@ public class CharacterSelectLogic : MenuItemSelectBase
 		
 		// Any other player hovering over the character just locked is pushed right to the next
 		// free one; Random is exempt because it may be shared.
-		List<Player> randomsToFix = new List<Player>();
+		List<Player> playersToMove = new List<Player>();
 		foreach (var p in ManualSingleton<PlayerManager>.Instance.Players) {
 			if(p.Number != player.Number && p.CharacterDefinition.Handle == player.CharacterDefinition.Handle && p.CharacterDefinition.Handle != "Random")
 			{
-				randomsToFix.Add(p);
+				playersToMove.Add(p);
 			}
 		}
-		for (int i = 0; i < randomsToFix.Count; i++) {
-			MoveHorizontal(randomsToFix[i],true);
+		for (int i = 0; i < playersToMove.Count; i++) {
+			MoveHorizontal(playersToMove[i],true);
 		}
 
 		UpdateOnlineState();

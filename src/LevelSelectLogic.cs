@@ -217,12 +217,12 @@ public class LevelSelectLogic : MenuItemSelectBase
     /// <summary>
     /// When not reversed, the target is the current position, read before the object is snapped to
     /// startYPosition. The object then slides back onto screen from there. When reversed, it slides
-    /// from where it is to startYPosition. Reading v3 after SetY would make the entry tween go
+    /// from where it is to startYPosition. Reading endPosition after SetY would make the entry tween go
     /// nowhere.
     /// </summary>
     private void TweenGameObjectToPosition(GameObject go, bool reverse, float timeToTween, float startYPosition, LeanTweenType tweenType = LeanTweenType.linear, float delay = 0)
     {
-        Vector3 v3 = go.transform.localPosition;
+        Vector3 endPosition = go.transform.localPosition;
 
         if (!reverse)
         {
@@ -230,10 +230,10 @@ public class LevelSelectLogic : MenuItemSelectBase
         }
         else
         {
-            v3.y = startYPosition;
+            endPosition.y = startYPosition;
         }
 
-        LeanTween.moveLocal(go, v3, timeToTween).setEase(tweenType).delay = delay;
+        LeanTween.moveLocal(go, endPosition, timeToTween).setEase(tweenType).delay = delay;
     }
 
     /// <summary>
@@ -426,19 +426,19 @@ public class LevelSelectLogic : MenuItemSelectBase
             int r = (int)_playerGridIndex[player].x;
             int c = (int)_playerGridIndex[player].y;
             _levelPanels[r, c].LevelSelected(player.Number);
-            string s = _levelPanels[r, c].LevelDef.Handle;
+            string levelHandle = _levelPanels[r, c].LevelDef.Handle;
 
-            if (_selectedLevels.ContainsKey(s))
+            if (_selectedLevels.ContainsKey(levelHandle))
             {
-                _selectedLevels[s]++;
+                _selectedLevels[levelHandle]++;
             }
             else
             {
-                _selectedLevels.Add(s, 1);
+                _selectedLevels.Add(levelHandle, 1);
             }
 
             if(player is RemotePlayer) {
-                base.networkView.RPC("RPCSelectLevel", RPCMode.Others, player.Name, ((RemotePlayer)player).networkPlayer, s);
+                base.networkView.RPC("RPCSelectLevel", RPCMode.Others, player.Name, ((RemotePlayer)player).networkPlayer, levelHandle);
             }
             SoundManager.Instance.Play("MenuForward");
             playersReady();
@@ -454,16 +454,16 @@ public class LevelSelectLogic : MenuItemSelectBase
             int r = (int)_playerGridIndex[player].x;
             int c = (int)_playerGridIndex[player].y;
             _levelPanels[r, c].LevelDeselected(player.Number);
-            string s = _levelPanels[r, c].LevelDef.Handle;
+            string levelHandle = _levelPanels[r, c].LevelDef.Handle;
 
-            if (_selectedLevels.ContainsKey(s))
+            if (_selectedLevels.ContainsKey(levelHandle))
             {
-                _selectedLevels[s]--;   
+                _selectedLevels[levelHandle]--;   
             }
   
             SoundManager.Instance.Play("MenuBack");
             if(player is RemotePlayer) {
-                base.networkView.RPC("RPCDeselectLevel", RPCMode.Others, player.Name, ((RemotePlayer)player).networkPlayer, s);
+                base.networkView.RPC("RPCDeselectLevel", RPCMode.Others, player.Name, ((RemotePlayer)player).networkPlayer, levelHandle);
             }
         }
     }

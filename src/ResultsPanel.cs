@@ -83,14 +83,14 @@ public class ResultsPanel : MonoBehaviour
 
             _avatarAnimator = go.GetComponent<Animator>();
 
-            var rendereds = go.GetComponentsInChildren<Transform>();
+            var children = go.GetComponentsInChildren<Transform>();
 
             // Every child is moved to the slot's layer so the whole avatar renders with the
             // panel's camera.
-            for(var k = 0; k < rendereds.Length; ++k)
+            for(var k = 0; k < children.Length; ++k)
             {
-                var renderer = rendereds[k];
-                renderer.gameObject.layer = _avatarPosition.layer;
+                var child = children[k];
+                child.gameObject.layer = _avatarPosition.layer;
             }
         });
 

@@ -52,7 +52,7 @@ public class SPLevelSelectLogic : MenuItemSelectBase
 	/// </summary>
 	void configurePanels()
 	{
-		int levelDef = 0;
+		int levelIndex = 0;
         CampaignLevelDefinition[] levelDefs = ProfileManager.Instance.CurrentCampaign.Levels;
         List<string> unlockedHandles = ProfileManager.Instance.GetUnlockedLevelsInCampaign();
 		
@@ -88,13 +88,13 @@ public class SPLevelSelectLogic : MenuItemSelectBase
 		{
 			for(int j = 0; j < _levelPanels.rows[i].cols.Length; j++)
 			{
-				if(levelDef < levelDefs.Length)
+				if(levelIndex < levelDefs.Length)
 				{
 					_levelPanels[i, j].gameObject.SetActive(true);
-					_levelPanels[i, j].transform.eulerAngles = new Vector3(0, 0, levelDefs[levelDef].Rotation);
-					_levelPanels[i, j].transform.localPosition = levelDefs[levelDef].Position;
-					_levelPanels[i, j].ConfigurePanel(levelDefs[levelDef], unlockedHandles.Contains(levelDefs[levelDef].Handle));
-					levelDef++;
+					_levelPanels[i, j].transform.eulerAngles = new Vector3(0, 0, levelDefs[levelIndex].Rotation);
+					_levelPanels[i, j].transform.localPosition = levelDefs[levelIndex].Position;
+					_levelPanels[i, j].ConfigurePanel(levelDefs[levelIndex], unlockedHandles.Contains(levelDefs[levelIndex].Handle));
+					levelIndex++;
 				}
 			}
 		}

@@ -263,9 +263,9 @@ public class SinglePlayerResultsLogic : MonoBehaviour
     		// Rate in points per second so gold is reached after _barUpdateTime seconds whatever
     		// the final score. Example: 100 gold over 6 s is about 16.7 points/s, so 60 points
     		// finish at 3.6 s.
-    		var totalScore = (float)GoldScore / _barUpdateTime;
+    		var pointsPerSecond = (float)GoldScore / _barUpdateTime;
     		
-    		var currentScore = _currentTime * totalScore;
+    		var currentScore = _currentTime * pointsPerSecond;
 
     		// Clamping to the real score is what makes the equality test below fire exactly once
     		// the count reaches it.
