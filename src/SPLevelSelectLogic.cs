@@ -52,7 +52,7 @@ public class SPLevelSelectLogic : MenuItemSelectBase
 	/// </summary>
 	void configurePanels()
 	{
-		int levelDef = 0;
+		int levelIndex = 0;
         CampaignLevelDefinition[] levelDefs = ProfileManager.Instance.CurrentCampaign.Levels;
         List<string> unlockedHandles = ProfileManager.Instance.GetUnlockedLevelsInCampaign();
 		
@@ -71,7 +71,7 @@ public class SPLevelSelectLogic : MenuItemSelectBase
 						go.transform.localPosition = Vector3.zero;
 						
 						// Configure transition
-						var lt = go.GetComponent<LevelTransition>() as LevelTransition;
+						var lt = go.GetComponent<LevelTransition>();
 						// The z of the spawned object is kept so the line stays at the container's
 						// depth while x and y come from the campaign data.
 						lt.SetPoints(
@@ -88,13 +88,13 @@ public class SPLevelSelectLogic : MenuItemSelectBase
 		{
 			for(int j = 0; j < _levelPanels.rows[i].cols.Length; j++)
 			{
-				if(levelDef < levelDefs.Length)
+				if(levelIndex < levelDefs.Length)
 				{
 					_levelPanels[i, j].gameObject.SetActive(true);
-					_levelPanels[i, j].transform.eulerAngles = new Vector3(0, 0, levelDefs[levelDef].Rotation);
-					_levelPanels[i, j].transform.localPosition = levelDefs[levelDef].Position;
-					_levelPanels[i, j].ConfigurePanel(levelDefs[levelDef], unlockedHandles.Contains(levelDefs[levelDef].Handle));
-					levelDef++;
+					_levelPanels[i, j].transform.eulerAngles = new Vector3(0, 0, levelDefs[levelIndex].Rotation);
+					_levelPanels[i, j].transform.localPosition = levelDefs[levelIndex].Position;
+					_levelPanels[i, j].ConfigurePanel(levelDefs[levelIndex], unlockedHandles.Contains(levelDefs[levelIndex].Handle));
+					levelIndex++;
 				}
 			}
 		}
@@ -330,7 +330,7 @@ public class SPLevelSelectLogic : MenuItemSelectBase
 		string title = Localisation.LocalisedText("levelselect_leaveoffline_title");
 		string message = Localisation.LocalisedText("levelselect_leaveoffline_message");
 		QuitGameDialog quit = QuitGameDialog.ShowDialog(title, message, QuitGameDialog.iconSprites.confirm, QuitGameDialog.exitOptions.both, true);
-		quit.ConfirmInputEvent += new BaseDialog.InputEvent(BackToCharacterSelect);
+		quit.ConfirmInputEvent += BackToCharacterSelect;
 	}
 	
 	void BackToCharacterSelect()
