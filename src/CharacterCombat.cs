@@ -303,10 +303,10 @@ public class CharacterCombat : MonoBehaviour {
 	protected virtual void beginMeleeAttack(CharacterCombat target, bool holdingObject = false)
 	{
 		_chargingMelee = false;
-		meleeCoroutine (target, holdingObject);
+		doMeleeAttack (target, holdingObject);
 	}
 	
-	private void meleeCoroutine(CharacterCombat target, bool holdingObject)
+	private void doMeleeAttack(CharacterCombat target, bool holdingObject)
 	{
 		_meleeTarget = target;
 
@@ -747,7 +747,7 @@ public class CharacterCombat : MonoBehaviour {
 			// Picks the nearest living other character that is in front and in range, or null if
 			// there is none.
 			if (ManualSingleton<GameplayManager>.Instance.PlayerCharacters[i].HasHealth &&
-			    !player.Equals(gameObject) && isFacingPayer(player) && isPlayerInRange(player) 
+			    !player.Equals(gameObject) && isFacingPlayer(player) && isPlayerInRange(player) 
 			    && distanceToPlayer(player) < distance) {
 				
 				distance = distanceToPlayer(player);
@@ -758,7 +758,7 @@ public class CharacterCombat : MonoBehaviour {
 		return target;
 	}
 	
-	private bool isFacingPayer(GameObject player)
+	private bool isFacingPlayer(GameObject player)
 	{
 		if (player.transform.position.x > transform.position.x && _playerCharacter.CharacterMovement.DirectionInX > 0) {
 			return true;

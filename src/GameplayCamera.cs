@@ -16,7 +16,7 @@ public class GameplayCamera : MonoBehaviour
     private Vector3 _blProjection;
     private Vector3 _trProjection;
 
-    private float _timTillUpdatePos;
+    private float _timeTillUpdatePos;
 
     private float _tweenTime;
     private float _timeInTween;
@@ -64,7 +64,7 @@ public class GameplayCamera : MonoBehaviour
             this.FindAllPlayersForCamera();
         }
         
-        this._timTillUpdatePos -= Time.deltaTime;
+        this._timeTillUpdatePos -= Time.deltaTime;
 
         // Start values of +-100 assume players stay within that range; with nobody tracked, min
         // stays above max and the camera holds its position.
@@ -89,9 +89,9 @@ public class GameplayCamera : MonoBehaviour
                 {
                     camTime = _cameraSettings.CameraUpdateOutOfBoundsTime;
 
-                    if (this._timTillUpdatePos > _cameraSettings.CameraUpdateOutOfBoundsTime)
+                    if (this._timeTillUpdatePos > _cameraSettings.CameraUpdateOutOfBoundsTime)
                     {
-                        this._timTillUpdatePos = _cameraSettings.CameraUpdateOutOfBoundsTime;
+                        this._timeTillUpdatePos = _cameraSettings.CameraUpdateOutOfBoundsTime;
                     }
                 }
             }
@@ -125,7 +125,7 @@ public class GameplayCamera : MonoBehaviour
             }
         }
 
-        if (this._timTillUpdatePos <= 0 && minX <= maxX)
+        if (this._timeTillUpdatePos <= 0 && minX <= maxX)
         {
             #region MoveCamera
 
@@ -147,9 +147,9 @@ public class GameplayCamera : MonoBehaviour
 
             int playersInGame = 0;
 
-            foreach (var playa in ManualSingleton<GameplayManager>.Instance.PlayerCharacters)
+            foreach (var playerCharacter in ManualSingleton<GameplayManager>.Instance.PlayerCharacters)
             {
-                if (!playa.InRespawn)
+                if (!playerCharacter.InRespawn)
                 {
                     playersInGame++;
                 }
@@ -216,7 +216,7 @@ public class GameplayCamera : MonoBehaviour
             _timeInTween = 0;
             _tweenTime = camTime;
 
-            this._timTillUpdatePos = camTime;
+            this._timeTillUpdatePos = camTime;
 
             #endregion
         }

@@ -79,23 +79,23 @@ public class Level : MonoBehaviour
     /// </summary>
     public Transform[] GetUniquePlayerSpawns(int n)
     {
-        List<Transform> availableHoopSpawns = new List<Transform>();
+        List<Transform> availableSpawns = new List<Transform>();
 
-        Transform[] hoopSpawns = new Transform[n];
+        Transform[] spawns = new Transform[n];
 
         for (int i = 0; i < _playerSpawns.childCount; ++i)
         {
-            availableHoopSpawns.Add(_playerSpawns.GetChild(i));
+            availableSpawns.Add(_playerSpawns.GetChild(i));
         }
 
-        for (int i = 0; i < hoopSpawns.Length; ++i)
+        for (int i = 0; i < spawns.Length; ++i)
         {
-            int index = UnityEngine.Random.Range(0, availableHoopSpawns.Count);
-            hoopSpawns[i] = availableHoopSpawns[index];
-            availableHoopSpawns.RemoveAt(index);
+            int index = UnityEngine.Random.Range(0, availableSpawns.Count);
+            spawns[i] = availableSpawns[index];
+            availableSpawns.RemoveAt(index);
         }
 
-        return hoopSpawns;
+        return spawns;
     }
 
     /// <summary>
@@ -104,23 +104,23 @@ public class Level : MonoBehaviour
     /// </summary>
     public Transform[] GetUniqueDominationSpawns(int n)
     {
-        List<Transform> availableHoopSpawns = new List<Transform>();
+        List<Transform> availableSpawns = new List<Transform>();
 
-        Transform[] hoopSpawns = new Transform[n];
+        Transform[] spawns = new Transform[n];
 
         for (int i = 0; i < _dominationSpawns.childCount; ++i)
         {
-            availableHoopSpawns.Add(_dominationSpawns.GetChild(i));
+            availableSpawns.Add(_dominationSpawns.GetChild(i));
         }
 
-        for (int i = 0; i < hoopSpawns.Length; ++i)
+        for (int i = 0; i < spawns.Length; ++i)
         {
-            int index = UnityEngine.Random.Range(0, availableHoopSpawns.Count);
-            hoopSpawns[i] = availableHoopSpawns[index];
-            availableHoopSpawns.RemoveAt(index);
+            int index = UnityEngine.Random.Range(0, availableSpawns.Count);
+            spawns[i] = availableSpawns[index];
+            availableSpawns.RemoveAt(index);
         }
 
-        return hoopSpawns;
+        return spawns;
     }
 
     private void Awake()

@@ -442,13 +442,13 @@ public class PlayerCharacter : MonoBehaviour
 	}
 
     public void ParentToPlayerCharacter( Transform trans ){
-        bool wasForceLinked = this.GetComponentInChildren<Renderer>().enabled;
+        bool renderersEnabled = this.GetComponentInChildren<Renderer>().enabled;
 
         trans.parent = this.transform;
         
         foreach(Renderer rend in this.GetComponentsInChildren<Renderer>())
         {
-            rend.enabled = wasForceLinked;
+            rend.enabled = renderersEnabled;
         }
     }
 

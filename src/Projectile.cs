@@ -59,7 +59,7 @@ public class Projectile : NetworkMonoBehaviour {
 	/// <summary>
 	/// How many slots of _states are filled, capped at _stateCount.
 	/// </summary>
-	private int _stateCount2 = 0;
+	private int _filledStateCount = 0;
 	
 	/// <summary>
 	/// Keeps newest-first order; a state not newer than index 0 (late or duplicate packet) is
@@ -67,7 +67,7 @@ public class Projectile : NetworkMonoBehaviour {
 	/// </summary>
 	private void saveState(double time, Vector3 position) {
 		State newState = new State(time,position);
-		if(_stateCount2 == 0) {
+		if(_filledStateCount == 0) {
 			_states[0] = newState;
 		}
 		else if(newState.time > _states[0].time) { // new state is newer
@@ -80,7 +80,7 @@ public class Projectile : NetworkMonoBehaviour {
 			return;
 		}
 		
-		_stateCount2 = Mathf.Min(_stateCount2 + 1,_states.Length);
+		_filledStateCount = Mathf.Min(_filledStateCount + 1,_states.Length);
 	}
 	
 	protected override void UpdateAll() {
@@ -132,11 +132,11 @@ public class Projectile : NetworkMonoBehaviour {
 		// Renders the past by forcedInterpolationDelay; interpolation runs only while the newest
 		// state is at or after that render time.
 		if(_states[0] != null && _states[0].time >= Network.time - _networkSettings.forcedInterpolationDelay) { // we have newer positions to interpolate towards!		
-			for( int i = 0; i < _stateCount2; ++i ) { // check through the states to find the pair we need to interpolate between
+			for( int i = 0; i < _filledStateCount; ++i ) { // check through the states to find the pair we need to interpolate between
 				if(_states[i] != null) {
 					// Picks the first state at or before the render time, or the oldest one held,
 					// as the start of the pair.
-					if(_states[i].time <= Network.time - _networkSettings.forcedInterpolationDelay || i == _stateCount2-1) {
+					if(_states[i].time <= Network.time - _networkSettings.forcedInterpolationDelay || i == _filledStateCount-1) {
 						// interpolate between i-1 and i
 						State finish	= _states[Mathf.Max(i-1, 0)];
 						State begin		= _states[i];

@@ -96,9 +96,9 @@ public class SinglePlayerGameplayManager : GameplayManager {
             Debug.Log(String.Format("Spawning enemy in singleplayer under player slot {0}", (i+2)));
             // Enemies take player numbers from 2 up, after the human at 1.
             var playerNumber =  i + 2;
-			var chara =spawners[i].SpawnEnemy(playerNumber );
-			_gui.SetupPlayerUI(chara);
-            chara.OnDamage += PlayerDamaged; 
+			var enemy =spawners[i].SpawnEnemy(playerNumber );
+			_gui.SetupPlayerUI(enemy);
+            enemy.OnDamage += PlayerDamaged; 
         }
 
         _gui.InitialiseGameplayUI();
@@ -188,8 +188,8 @@ public class SinglePlayerGameplayManager : GameplayManager {
             icon.GetComponent<InputIcon>().InputType = (ManualSingleton<PlayerManager>.Instance.AnyPlayersUsingInputType(InputType.Keyboard)) ? InputType.Keyboard : InputType.Controller; ;
         }
 
-        var itemSpawner = GameObject.FindObjectsOfType<ItemSpawner>();
-        foreach (var spawner in itemSpawner) {
+        var itemSpawners = GameObject.FindObjectsOfType<ItemSpawner>();
+        foreach (var spawner in itemSpawners) {
             spawner.Begin();
         }
 
