@@ -106,7 +106,7 @@ public class PrefabFactory : ManualSingleton<PrefabFactory>
 			Debug.Log("Item exists already for this resource name");
 			return;
 		}
-		GameObject loadedItem = (GameObject) Resources.Load<GameObject>(resourceLocation);
+		GameObject loadedItem = Resources.Load<GameObject>(resourceLocation);
 
 		// On a failed load nothing is stored, so the callers that index prefabs straight
 		// afterwards throw KeyNotFoundException.

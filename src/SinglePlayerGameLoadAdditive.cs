@@ -134,7 +134,7 @@ public class SinglePlayerGameLoadAdditive : MonoBehaviour
 				}
 			}
         }
-        loadingAnim.Rotate(0, Time.deltaTime * 180f, 0); ;
+        loadingAnim.Rotate(0, Time.deltaTime * 180f, 0);
 	}
 
 	private void AllPlayersReady()

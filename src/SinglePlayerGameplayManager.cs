@@ -56,8 +56,7 @@ public class SinglePlayerGameplayManager : GameplayManager {
 
     public override Transform GetRandomPlayerSpawn() {
         // Picks any stored spawn, so a player may return to a spawn in use; an empty list throws.
-        var spawn = _availablePlayerSpawns[UnityEngine.Random.Range(0, _availablePlayerSpawns.Count)];
-        return spawn;
+        return _availablePlayerSpawns[UnityEngine.Random.Range(0, _availablePlayerSpawns.Count)];
     }
 
     public override bool ApplyRuleChange(PlayerCharacter playerCharacter, BaseRuleChange ruleChange) {
@@ -185,7 +184,7 @@ public class SinglePlayerGameplayManager : GameplayManager {
         foreach (var icon in inputIcons) {
             icon.StopAnimation();
             // Keyboard icons show if any player uses the keyboard; otherwise controller icons.
-            icon.GetComponent<InputIcon>().InputType = (ManualSingleton<PlayerManager>.Instance.AnyPlayersUsingInputType(InputType.Keyboard)) ? InputType.Keyboard : InputType.Controller; ;
+            icon.GetComponent<InputIcon>().InputType = (ManualSingleton<PlayerManager>.Instance.AnyPlayersUsingInputType(InputType.Keyboard)) ? InputType.Keyboard : InputType.Controller;
         }
 
         var itemSpawners = GameObject.FindObjectsOfType<ItemSpawner>();
