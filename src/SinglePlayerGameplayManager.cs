@@ -56,8 +56,7 @@ public class SinglePlayerGameplayManager : GameplayManager {
 
     public override Transform GetRandomPlayerSpawn() {
         // Picks any stored spawn, so a player may return to a spawn in use; an empty list throws.
-        var spawn = _availablePlayerSpawns[UnityEngine.Random.Range(0, _availablePlayerSpawns.Count)];
-        return spawn;
+        return _availablePlayerSpawns[UnityEngine.Random.Range(0, _availablePlayerSpawns.Count)];
     }
 
     public override bool ApplyRuleChange(PlayerCharacter playerCharacter, BaseRuleChange ruleChange) {
@@ -96,9 +95,9 @@ public class SinglePlayerGameplayManager : GameplayManager {
             Debug.Log(String.Format("Spawning enemy in singleplayer under player slot {0}", (i+2)));
             // Enemies take player numbers from 2 up, after the human at 1.
             var playerNumber =  i + 2;
-			var chara =spawners[i].SpawnEnemy(playerNumber );
-			_gui.SetupPlayerUI(chara);
-            chara.OnDamage += PlayerDamaged; 
+			var enemy =spawners[i].SpawnEnemy(playerNumber );
+			_gui.SetupPlayerUI(enemy);
+            enemy.OnDamage += PlayerDamaged; 
         }
 
         _gui.InitialiseGameplayUI();
@@ -185,11 +184,11 @@ public class SinglePlayerGameplayManager : GameplayManager {
         foreach (var icon in inputIcons) {
             icon.StopAnimation();
             // Keyboard icons show if any player uses the keyboard; otherwise controller icons.
-            icon.GetComponent<InputIcon>().InputType = (ManualSingleton<PlayerManager>.Instance.AnyPlayersUsingInputType(InputType.Keyboard)) ? InputType.Keyboard : InputType.Controller; ;
+            icon.GetComponent<InputIcon>().InputType = (ManualSingleton<PlayerManager>.Instance.AnyPlayersUsingInputType(InputType.Keyboard)) ? InputType.Keyboard : InputType.Controller;
         }
 
-        var itemSpawner = GameObject.FindObjectsOfType<ItemSpawner>();
-        foreach (var spawner in itemSpawner) {
+        var itemSpawners = GameObject.FindObjectsOfType<ItemSpawner>();
+        foreach (var spawner in itemSpawners) {
             spawner.Begin();
         }
 
