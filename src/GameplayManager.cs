@@ -895,7 +895,7 @@ public class GameplayManager : ManualSingleton<GameplayManager>
             _isVetoed = true;
             _gui.StartOverruledAnim( playerCharacter, veto, 0.5f );
             // The veto is recorded as used even though the rule it stopped is also in the list.
-            _usedRuleChanges.Add( ( BaseRuleChange )veto );
+            _usedRuleChanges.Add( veto );
             return true;
         }
         return false;

@@ -39,7 +39,7 @@ public class RuleChangePickUp : NetworkMonoBehaviour {
 	protected override void OnTriggerEnterServer(Collider other) {
 		// Only plays the refusal sound, on entry, when the player's card slots are full.
 		if( !_collected && other.GetComponent<PlayerCharacter>( ) && other.GetComponent<PlayerCharacter>( ).RuleChangeCount == ManualSingleton<GameplayManager>.Instance.Settings.MaxRuleChangeSlots ) {
-			ManualSingleton<SoundManager>.Instance.Play( "CantPickUpCard", SoundManager.Channel.FX, 0, null, string.Empty );
+			ManualSingleton<SoundManager>.Instance.Play( "CantPickUpCard", SoundManager.Channel.FX, SoundManager.PlaybackFlags.None, null, string.Empty );
 			
 			if( ManualSingleton<NetworkManager>.Instance.isOnline ) {
 				networkView.RPC( "RPCPlaySound", RPCMode.Others, "CantPickUpCard" );
@@ -56,7 +56,7 @@ public class RuleChangePickUp : NetworkMonoBehaviour {
             {
                 ManualSingleton<PrefabFactory>.Instance.Spawn("CollectCard", transform.position);
 
-                ManualSingleton<SoundManager>.Instance.Play("PickUpCard", SoundManager.Channel.FX, 0, null, string.Empty);
+                ManualSingleton<SoundManager>.Instance.Play("PickUpCard", SoundManager.Channel.FX, SoundManager.PlaybackFlags.None, null, string.Empty);
 
                 if (ManualSingleton<NetworkManager>.Instance.isOnline)
                 {
@@ -83,6 +83,6 @@ public class RuleChangePickUp : NetworkMonoBehaviour {
 
 	[RPC]
 	private void RPCPlaySound( string soundHandle ) {
-		ManualSingleton<SoundManager>.Instance.Play( soundHandle, SoundManager.Channel.FX, 0, null, string.Empty );
+		ManualSingleton<SoundManager>.Instance.Play( soundHandle, SoundManager.Channel.FX, SoundManager.PlaybackFlags.None, null, string.Empty );
 	}
 }
