@@ -319,14 +319,13 @@ public class CharacterDisplay : MonoBehaviour {
         switch(PlayerCharacter.RuleChangeCount)
         {
         default: // 3+ cards
-            int previousIndex = PlayerCharacter.SelectedRuleIndex;
-            // Despite its name, previousIndex holds the selected index. Neighbours wrap round,
-            // e.g. with 4 cards and index 3 the next is 0 and the one before is 2.
-            int nextIndex = previousIndex+1 >= PlayerCharacter.RuleChangeCount ? 0 : previousIndex+1;
-            int currentIndex = previousIndex-1 < 0 ? PlayerCharacter.RuleChangeCount - 1 : previousIndex-1;
+            int selectedIndex = PlayerCharacter.SelectedRuleIndex;
+            // Neighbours wrap round, e.g. with 4 cards and index 3 the next is 0 and the one before is 2.
+            int nextIndex = selectedIndex+1 >= PlayerCharacter.RuleChangeCount ? 0 : selectedIndex+1;
+            int previousIndex = selectedIndex-1 < 0 ? PlayerCharacter.RuleChangeCount - 1 : selectedIndex-1;
             
-            _previousRuleIcon.RuleChange = PlayerCharacter.RuleChangeAtIndex(currentIndex);
-            _selectedRuleIcon.RuleChange = PlayerCharacter.RuleChangeAtIndex(previousIndex);
+            _previousRuleIcon.RuleChange = PlayerCharacter.RuleChangeAtIndex(previousIndex);
+            _selectedRuleIcon.RuleChange = PlayerCharacter.RuleChangeAtIndex(selectedIndex);
             _nextRuleIcon.RuleChange = PlayerCharacter.RuleChangeAtIndex(nextIndex);
             break;
 

@@ -214,7 +214,7 @@ public class RuleChangeUI : MonoBehaviour
 	/// </summary>
 	public void PlayRuleChangeAnim(BaseRuleChange ruleChange, Transform from, Color colour, float tweenTime) 
 	{
-		float RULE_CARD_FROM_Z = 0f;
+		float RULE_CARD_FROM_Y = 0f;
 		float RULE_CARD_FROM_MIN_Z = 1f;
 		float RULE_CARD_FROM_SCALE_Z = 1f;
 
@@ -235,7 +235,7 @@ public class RuleChangeUI : MonoBehaviour
 		// y and z are forced to 0 and 1 whatever _ruleCardTo's own values are. Only x follows the
 		// target.
 		Vector3 tweenToPosition = _ruleCardTo.position;
-		tweenToPosition.y = RULE_CARD_FROM_Z;
+		tweenToPosition.y = RULE_CARD_FROM_Y;
 		tweenToPosition.z = RULE_CARD_FROM_MIN_Z;
 		
 		Vector3 scaleTo = _ruleCardTo.localScale;

@@ -147,11 +147,11 @@ namespace Overrule.GameTypes
             this.ball.Holder.RemovePlayerStatus();
             this.ball.ReleaseToWorld();
 
-            var collider = this.ball.rigidbody;
-            collider.isKinematic = false;
+            var ballRigidbody = this.ball.rigidbody;
+            ballRigidbody.isKinematic = false;
             // The throw goes 5 units along the facing direction plus the thrower's run speed, and
             // 5 units upward.
-            collider.velocity = new Vector3(playerCharacter.CharacterMovement.DirectionInX * 5 + playerCharacter.CharacterMovement.HorizontalVelocity, 5, 0);
+            ballRigidbody.velocity = new Vector3(playerCharacter.CharacterMovement.DirectionInX * 5 + playerCharacter.CharacterMovement.HorizontalVelocity, 5, 0);
         }
 
         public override void LateUpdate()
@@ -176,13 +176,13 @@ namespace Overrule.GameTypes
                     }
                     this.ball.ReleaseToWorld();
 
-                    var collider = this.ball.rigidbody;
-                    collider.isKinematic = false;
-                    collider.velocity = Vector3.zero;
+                    var ballRigidbody = this.ball.rigidbody;
+                    ballRigidbody.isKinematic = false;
+                    ballRigidbody.velocity = Vector3.zero;
                     // Sleep and WakeUp reset the body before the new velocity is set.
-                    collider.Sleep();
-                    collider.WakeUp();
-                    collider.velocity = holder ? new Vector3(holder.CharacterMovement.DirectionInX + holder.CharacterMovement.HorizontalVelocity, 3, 0) : new Vector3(0, 3, 0);
+                    ballRigidbody.Sleep();
+                    ballRigidbody.WakeUp();
+                    ballRigidbody.velocity = holder ? new Vector3(holder.CharacterMovement.DirectionInX + holder.CharacterMovement.HorizontalVelocity, 3, 0) : new Vector3(0, 3, 0);
                 }
             }
         }

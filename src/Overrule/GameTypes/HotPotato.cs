@@ -108,9 +108,9 @@ namespace Overrule.GameTypes
 
             // A holder still respawning gets the display's renderers hidden; a living one shows them.
             var renderers = this.display.GetComponentsInChildren<Renderer>(true);
-            foreach (var componentsInChild in renderers)
+            foreach (var renderer in renderers)
             {
-                componentsInChild.enabled = !pc.InRespawn;
+                renderer.enabled = !pc.InRespawn;
             }
 
             this.current.AddPlayerStatus();

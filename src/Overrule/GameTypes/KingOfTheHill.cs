@@ -75,24 +75,24 @@ namespace Overrule.GameTypes
             float largeHillMultiplier = 1.15f;
 
             Vector3 updatedHillScale = new Vector3();
-            float finalSmallHillMultiplier = smallHillMultiplier;
+            float hillMultiplier = smallHillMultiplier;
 
             int numPlayers = ManualSingleton<GameplayManager>.Instance.PlayerCharacters.Length;
             switch (numPlayers)
             {
                 case 2:
-                    finalSmallHillMultiplier = smallHillMultiplier;
+                    hillMultiplier = smallHillMultiplier;
                     break;
                 case 3:
-                    finalSmallHillMultiplier = mediumHillMultiplier;
+                    hillMultiplier = mediumHillMultiplier;
                     break;
                 case 4:
-                    finalSmallHillMultiplier = largeHillMultiplier;
+                    hillMultiplier = largeHillMultiplier;
                     break;
             }
 
-            updatedHillScale.x = spawn.localScale.x * (finalSmallHillMultiplier);
-            updatedHillScale.y = spawn.localScale.y * (finalSmallHillMultiplier * 1.5f);
+            updatedHillScale.x = spawn.localScale.x * (hillMultiplier);
+            updatedHillScale.y = spawn.localScale.y * (hillMultiplier * 1.5f);
 
             updatedHillScale.z = spawn.localScale.z;
             
