@@ -26,7 +26,7 @@ public abstract class BaseRuleChange {
 	/// <summary>
 	/// Copies every display and category field from the definition.
 	/// </summary>
-	public void IntialiseFrom( RuleDefinition definition ) {
+	public void InitialiseFrom( RuleDefinition definition ) {
 		this.Handle = definition.Handle;
 		this.Name = definition.Name;
 		this.Description = definition.Description;

@@ -17,7 +17,7 @@ public static class RuleChangeFactory
 		RuleDefinition definition = ruleChange == null ? null : Config.Instance.GetRuleDefinition(handle);
 		if (definition != null)
 		{
-			ruleChange.IntialiseFrom(definition);
+			ruleChange.InitialiseFrom(definition);
 		}
 		return ruleChange;
 	}

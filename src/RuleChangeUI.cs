@@ -112,15 +112,15 @@ public class RuleChangeUI : MonoBehaviour
 	/// Registering first would let the clear wipe this run's entries.
 	/// </summary>
 	public void PlayOverruledAnim(Veto veto, Transform from, Color colour, float animTime) {
-		float DIAGNOL1X = 23f;
-		float DIAGNOL1Y = 17f;
-		float DIAGNOL2X = -23f;
-		float DIAGNOL2Y = 17f;
+		float DIAGONAL1X = 23f;
+		float DIAGONAL1Y = 17f;
+		float DIAGONAL2X = -23f;
+		float DIAGONAL2Y = 17f;
 		float ICON_SCALE = 0.5f;
-		float OVERRUED_X = 66.5f;
+		float OVERRULED_X = 66.5f;
 		float ROTATION_Z = -326f;
 		float ICON_DELAY = 0.25f;
-		float DIAGNOL2_DELAY = 0.2f;
+		float DIAGONAL2_DELAY = 0.2f;
 		float EFFECTS_TIME = 1.5f;
 
 		_cardGlow.gameObject.SetActive(false);
@@ -152,15 +152,15 @@ public class RuleChangeUI : MonoBehaviour
 		_overruledIcon.transform.localScale = from.localScale;
 		_overruledIcon.RuleChange = veto;
 
-		Vector3 nextDiagnol1 = _overruledDiagnolStripe1.gameObject.transform.localPosition;
-		nextDiagnol1.x = DIAGNOL1X;
-		nextDiagnol1.y = DIAGNOL1Y;
+		Vector3 nextDiagonal1 = _overruledDiagnolStripe1.gameObject.transform.localPosition;
+		nextDiagonal1.x = DIAGONAL1X;
+		nextDiagonal1.y = DIAGONAL1Y;
 
 		// Reads stripe 1's local position, so stripe 2 takes stripe 1's z and only its x and y are
 		// set.
-		Vector3 nextDiagonl2 = _overruledDiagnolStripe1.gameObject.transform.localPosition;
-		nextDiagonl2.x = DIAGNOL2X;
-		nextDiagonl2.y = DIAGNOL2Y;
+		Vector3 nextDiagonal2 = _overruledDiagnolStripe1.gameObject.transform.localPosition;
+		nextDiagonal2.x = DIAGONAL2X;
+		nextDiagonal2.y = DIAGONAL2Y;
 
 		// The icon starts ICON_SCALE larger on x and y, then shrinks to the target. For example, a
 		// target scale of 1,1 starts at 1.5,1.5.
@@ -168,20 +168,20 @@ public class RuleChangeUI : MonoBehaviour
 		overruledToStartScale.x += ICON_SCALE;
 		overruledToStartScale.y += ICON_SCALE;
 
-		Vector3 overruedTextPosition = _overruledText.gameObject.transform.localPosition;
-		overruedTextPosition.x = OVERRUED_X;
+		Vector3 overruledTextPosition = _overruledText.gameObject.transform.localPosition;
+		overruledTextPosition.x = OVERRULED_X;
 
 		Quaternion overruledIconRotation = _overruledIcon.gameObject.transform.localRotation;
 		// Sets the z angle in degrees, keeping the icon's x and y angles.
 		overruledIconRotation = Quaternion.Euler(overruledIconRotation.eulerAngles.x, overruledIconRotation.eulerAngles.y, ROTATION_Z);
 
 
-		_overruledDiagnolStripe1.gameObject.transform.localPosition = nextDiagnol1;
-		_overruledDiagnolStripe2.gameObject.transform.localPosition = nextDiagonl2;
+		_overruledDiagnolStripe1.gameObject.transform.localPosition = nextDiagonal1;
+		_overruledDiagnolStripe2.gameObject.transform.localPosition = nextDiagonal2;
 		_overruledIcon.gameObject.transform.localRotation = overruledIconRotation;
 		_overruledIcon.transform.localScale = overruledToStartScale;
 		_overruledIcon.transform.position = _overruledTo.position;
-		_overruledText.gameObject.transform.localPosition = overruedTextPosition;
+		_overruledText.gameObject.transform.localPosition = overruledTextPosition;
 
 		// setUseEstimatedTime runs these tweens on real time, independent of timeScale.
 		// setDestroyOnComplete destroys the tweened object when its tween ends.
@@ -196,13 +196,13 @@ public class RuleChangeUI : MonoBehaviour
 		.setUseEstimatedTime(true);
 
 		LeanTween.moveLocal(_overruledDiagnolStripe1.gameObject, Vector3.zero, EFFECTS_TIME)
-		.setDelay(DIAGNOL2_DELAY)
+		.setDelay(DIAGONAL2_DELAY)
 		.setUseEstimatedTime(true);
 
 		// When stripe 2 finishes, every registered animation object is hidden.
 		LeanTween.moveLocal(_overruledDiagnolStripe2.gameObject, Vector3.zero, EFFECTS_TIME)
 		.setOnComplete(DestroyAllChangeEmUpAnims)
-		.setDelay(DIAGNOL2_DELAY)
+		.setDelay(DIAGONAL2_DELAY)
 		.setUseEstimatedTime(true);
 
 		LeanTween.moveLocal(_overruledText.gameObject, Vector3.zero, animTime)
@@ -277,9 +277,9 @@ public class RuleChangeUI : MonoBehaviour
 		float LITTLE_STRIPE2_X = -50f;
 		float ROTATION = 360f; 
 		float ROTATION2 = -360f;
-		float TIME_ANIMTION = 5f; 
-		float TIME_ANIMTION_MOVE = 2f;
-		float TIME_ANIMTION_DESTROY = 3.5f;
+		float TIME_ANIMATION = 5f; 
+		float TIME_ANIMATION_MOVE = 2f;
+		float TIME_ANIMATION_DESTROY = 3.5f;
 
 		Vector3 nextPositionStripe1 = _stripe1.transform.localPosition;
 		nextPositionStripe1.x = STRIPE1_X;
@@ -325,10 +325,10 @@ public class RuleChangeUI : MonoBehaviour
 
 		// Only the star tweens are stored, so only they are cancelled by cleanup. The other tweens
 		// run until they complete.
-		LTDescr star1 = LeanTween.rotateAround (_yellowStar.gameObject,Vector3.forward, ROTATION, TIME_ANIMTION)
+		LTDescr star1 = LeanTween.rotateAround (_yellowStar.gameObject,Vector3.forward, ROTATION, TIME_ANIMATION)
 			.setDestroyOnComplete(true)
 			.setUseEstimatedTime (true);
-		LTDescr star2 = LeanTween.rotateAround (_orangeStar.gameObject, Vector3.forward, ROTATION2, TIME_ANIMTION)
+		LTDescr star2 = LeanTween.rotateAround (_orangeStar.gameObject, Vector3.forward, ROTATION2, TIME_ANIMATION)
 			.setDestroyOnComplete(true)
 			.setUseEstimatedTime (true);
 
@@ -336,15 +336,15 @@ public class RuleChangeUI : MonoBehaviour
 		_animationTweens.Add(star2);
 
 		// The stripes cross: stripe 1 goes to stripe 2's target and stripe 2 to stripe 1's.
-		LeanTween.moveLocal(_stripe1, nextPositionStripe2, TIME_ANIMTION_MOVE)
+		LeanTween.moveLocal(_stripe1, nextPositionStripe2, TIME_ANIMATION_MOVE)
 			.setUseEstimatedTime(true);
-		LeanTween.moveLocal(_stripe2, nextPositionStripe1, TIME_ANIMTION_MOVE)
+		LeanTween.moveLocal(_stripe2, nextPositionStripe1, TIME_ANIMATION_MOVE)
 			.setUseEstimatedTime(true);
-		LeanTween.moveLocal(_ruleTextMesh.gameObject,nextPositionStripe2, TIME_ANIMTION_DESTROY)
+		LeanTween.moveLocal(_ruleTextMesh.gameObject,nextPositionStripe2, TIME_ANIMATION_DESTROY)
 			.setUseEstimatedTime(true);
-		LeanTween.moveLocal(_littleStripe1,nextPositionLittleStripe1, TIME_ANIMTION_MOVE)
+		LeanTween.moveLocal(_littleStripe1,nextPositionLittleStripe1, TIME_ANIMATION_MOVE)
 			.setUseEstimatedTime(true);
-		LeanTween.moveLocal(_littleStripe2,nextPositionLittleStripe2, TIME_ANIMTION_MOVE)
+		LeanTween.moveLocal(_littleStripe2,nextPositionLittleStripe2, TIME_ANIMATION_MOVE)
 			.setUseEstimatedTime(true);
 	}
 
