@@ -432,9 +432,9 @@ public class GameLoadAdditive : MonoBehaviour
         {
             if (p.Player is RemotePlayer && ((RemotePlayer)p.Player).networkPlayer == netPlayer)
             {
-                string replacementName = p.Player.Name;
+                string playerName = p.Player.Name;
                 ManualSingleton<GameplayManager>.Instance.RemovePlayerCharacter(p);
-                ManualSingleton<PlayerManager>.Instance.RemoveRemotePlayer(netPlayer, replacementName);
+                ManualSingleton<PlayerManager>.Instance.RemoveRemotePlayer(netPlayer, playerName);
                 if (Network.isServer)
                 {
                     Network.Destroy(p.gameObject);

@@ -183,10 +183,10 @@ public class Lobby : ManualSingleton<Lobby>
         }
         else
         {
-            RemotePlayer playerParticleManager = ManualSingleton<PlayerManager>.Instance.GetRemotePlayer(player, playerName);
-            if (playerParticleManager != null)
+            RemotePlayer existingPlayer = ManualSingleton<PlayerManager>.Instance.GetRemotePlayer(player, playerName);
+            if (existingPlayer != null)
             {
-                playerParticleManager.CharacterDefinition = ManualSingleton<Config>.Instance.GetCharacterDefinition(CharacterDef);
+                existingPlayer.CharacterDefinition = ManualSingleton<Config>.Instance.GetCharacterDefinition(CharacterDef);
             }
         }
     }

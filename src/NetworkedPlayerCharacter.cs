@@ -49,9 +49,9 @@ public class NetworkedPlayerCharacter : PlayerCharacter
 
             //Character movement, send it to other players
             if( !_gamePaused ){
-                Vector3 playerMovement = this.transform.position;
-                Vector3 movementForce = this.CharacterMovement.CurrentVelocity;
-                if (movementForce.magnitude >= 0 && !InRespawn)
+                Vector3 playerPosition = this.transform.position;
+                Vector3 playerVelocity = this.CharacterMovement.CurrentVelocity;
+                if (playerVelocity.magnitude >= 0 && !InRespawn)
                 {
                     //Check if colliding with another player
                     foreach(PlayerCharacter character in ManualSingleton<GameplayManager>.Instance.PlayerCharacters){
@@ -66,20 +66,20 @@ public class NetworkedPlayerCharacter : PlayerCharacter
                                     tries++;
                                     CharacterMovement.MoveController( new Vector3( directionX, 0f, 0f), 0.05f );
                                 }
-                                playerMovement = this.transform.position;
-                                movementForce = Vector3.zero;
+                                playerPosition = this.transform.position;
+                                playerVelocity = Vector3.zero;
                             }
                         }
                     }
                 
                     //save the state locally
-                    saveState( Network.time, playerMovement, movementForce );
+                    saveState( Network.time, playerPosition, playerVelocity );
 
                     //send it to all players when possible
                     if( Network.time >= _lastSendTime + (1.0 / (_networkSettings.packetsSendPersecond)) ){
                         _lastSendTime = Network.time;
                         networkView.RPC( "RPCUpdatePlayerTransform", RPCMode.Others,
-                                        playerMovement, movementForce );
+                                        playerPosition, playerVelocity );
                     }
                 }
             }
