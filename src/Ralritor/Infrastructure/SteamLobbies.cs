@@ -140,9 +140,9 @@ namespace Ralritor.Infrastructure
                 LeaveLobby();
                 Debug.Log("Leaving existing lobby");
             }
-            CSteamID _lobbyID = new CSteamID(lobbyID);
+            CSteamID steamLobbyID = new CSteamID(lobbyID);
 
-            StartCoroutine(LoadCharacterSelectSceneAndJoinInvite(_lobbyID));
+            StartCoroutine(LoadCharacterSelectSceneAndJoinInvite(steamLobbyID));
         }
 
         private IEnumerator LoadCharacterSelectSceneAndJoinInvite(CSteamID lobbyID)
@@ -414,8 +414,8 @@ namespace Ralritor.Infrastructure
             {
                 Debug.Log("Unity Server Initialized by SteamLobbies");
                 Action<string, string> onNetworkFail = NetworkingFail;
-                var _serverTimeout = 10;
-                var _openLobby = true;
+                var serverTimeout = 10;
+                var openLobby = true;
 
                 // During failover the server uses the same 10 second timeout, but the lobby stays
                 // closed. A failure then hands over to the next member rather than leaving the
@@ -423,11 +423,11 @@ namespace Ralritor.Infrastructure
                 if (_hostMitigation)
                 {
                     onNetworkFail = HostMitigationFail;
-                    _serverTimeout = 10;
-                    _openLobby = false;
+                    serverTimeout = 10;
+                    openLobby = false;
                 }
 
-                StartCoroutine(RegisterServerWithSteam(onNetworkFail, _serverTimeout, _openLobby));
+                StartCoroutine(RegisterServerWithSteam(onNetworkFail, serverTimeout, openLobby));
             }
         }
 
@@ -471,7 +471,7 @@ namespace Ralritor.Infrastructure
                 Debug.Log(String.Format("[SteamLobbies] Server created posting details to lobby [{0}:{1}]", ip, port));
      
                 SteamMatchmaking.SetLobbyGameServer(currentLobbyID, SteamGameServer.GetPublicIP(), (ushort)ConnectionPort, SteamGameServer.GetSteamID());
-                IsSteamStartingServer = false; ;
+                IsSteamStartingServer = false;
                 _hostMitigation = false;
                 if (openWhenComplete)
                 {
@@ -763,13 +763,13 @@ namespace Ralritor.Infrastructure
             }
             else
             {
-                if (SteamMatchmaking.GetLobbyGameServer(currentLobbyID, out uint ip, out ushort port, out CSteamID CSTeamIDFromServer))
+                if (SteamMatchmaking.GetLobbyGameServer(currentLobbyID, out uint ip, out ushort port, out CSteamID serverSteamID))
                 {
                     // The host also gets this update. It recognises its own server by SteamID and
                     // does not connect to itself.
                     if (GameServerInit == true)
                     {
-                        if (SteamGameServer.GetSteamID().Equals(CSTeamIDFromServer))
+                        if (SteamGameServer.GetSteamID().Equals(serverSteamID))
                         {
                             Debug.Log("[Lobby Server Updated]");
                             return;
@@ -781,10 +781,9 @@ namespace Ralritor.Infrastructure
                     if (Network.connections.Length <= 0)
                     {
                         var ipString = SteamLobbies.IPAddressAsString(ip);
-                        var portInt = port;
-                        Debug.Log(String.Format("[Lobby Server Found] IP: {0} : {1}", ipString, portInt));
+                        Debug.Log(String.Format("[Lobby Server Found] IP: {0} : {1}", ipString, port));
                         ManualSingleton<NetworkManager>.Instance.AddNetworkView();
-                        Network.Connect(ipString, portInt);
+                        Network.Connect(ipString, port);
                     }
                 }
             }
