@@ -332,7 +332,7 @@ public class UILabel : MonoBehaviour
 
         float charWidth = 0, wordWidth = 0, lineWidth = 0;
 
-        string lastWsChar = string.Empty, lastWord = string.Empty;
+        string word = string.Empty, wrappedText = string.Empty;
 
         // Cache the current text so we can revert later.
         string originalText = _textMesh.text;
@@ -360,7 +360,7 @@ public class UILabel : MonoBehaviour
                 // If we're growing the string (i.e. this is for example the last char) then add the char to the last bounding char.
                 if (c != ' ')
                 {
-                    lastWsChar += c;
+                    word += c;
                     wordWidth += charWidth;
                 }
 
@@ -368,7 +368,7 @@ public class UILabel : MonoBehaviour
                 if (lineWidth + wordWidth < w)
                 {
                     lineWidth += wordWidth;
-                    lastWord += lastWsChar;
+                    wrappedText += word;
                 }
                 else
                 {
@@ -376,22 +376,22 @@ public class UILabel : MonoBehaviour
                     // width restarts at this word's width.
                     lineWidth = wordWidth;
                     // A word wider than the whole line is not split; it overflows on its own line.
-                    lastWord += lastWsChar.Replace(" ", "\n"); ;
+                    wrappedText += word.Replace(" ", "\n");
                 }
 
                 // Reset accumulators.
-                lastWsChar = string.Empty;
+                word = string.Empty;
                 wordWidth = 0;
             }
 
             // Accumulate text and character widths
-            lastWsChar += c;
+            word += c;
             wordWidth += charWidth;
         }
 
         _textMesh.text = originalText;
 
-        return lastWord;
+        return wrappedText;
     }
 
 	/// <summary>
