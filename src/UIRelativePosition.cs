@@ -158,15 +158,15 @@ public class UIRelativePosition : MonoBehaviour
 	/// </summary>
 	public void CaptureRelativePosition()
 	{
-        Vector3 cameraPosition = _UICamera.WorldToScreenPoint(_cachedTransform.position);
+        Vector3 screenPosition = _UICamera.WorldToScreenPoint(_cachedTransform.position);
 		
         float pixelWidth = _UICamera.pixelWidth;
 
         float pixelHeight = _UICamera.pixelHeight;
 
         // Inverse of Reposition: pixel 480 on a 1920-wide view stores 0.25.
-        _relativeX = cameraPosition.x / pixelWidth;
+        _relativeX = screenPosition.x / pixelWidth;
 
-        _relativeY = cameraPosition.y / pixelHeight;
+        _relativeY = screenPosition.y / pixelHeight;
 	}
 }

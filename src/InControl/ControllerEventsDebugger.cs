@@ -27,20 +27,20 @@ namespace InControl
 		}
 
 
-		void InputManager_OnDeviceDetached (InputDevice obj)
+		void InputManager_OnDeviceDetached (InputDevice device)
 		{
 			// Each event restarts the countdown and replaces the text, so only the latest device
 			// change shows.
 			currentDisplayTime = timeToDisplay;
-			eventDetails = string.Format("[Detached] Name:{0}, SortOrder:{1}, Meta:{2}", obj.Name,obj.SortOrder, obj.Meta);
+			eventDetails = string.Format("[Detached] Name:{0}, SortOrder:{1}, Meta:{2}", device.Name,device.SortOrder, device.Meta);
 			showEvent = true;
 		}
 
 
-		void InputManager_OnDeviceAttached (InputDevice obj)
+		void InputManager_OnDeviceAttached (InputDevice device)
 		{
 			currentDisplayTime = timeToDisplay;
-			eventDetails = string.Format("[Attached] Name:{0}, SortOrder:{1}, Meta:{2}", obj.Name,obj.SortOrder, obj.Meta);
+			eventDetails = string.Format("[Attached] Name:{0}, SortOrder:{1}, Meta:{2}", device.Name,device.SortOrder, device.Meta);
 			showEvent = true;
 		}
 
