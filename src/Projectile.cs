@@ -252,7 +252,7 @@ public class Projectile : NetworkMonoBehaviour {
 			go.transform.eulerAngles = _direction * new Vector3(0f,0f,90f);
 		});
 		 
-		ManualSingleton<SoundManager>.Instance.Play("Explosion", SoundManager.Channel.FX, 0, null, string.Empty);
+		ManualSingleton<SoundManager>.Instance.Play("Explosion", SoundManager.Channel.FX, SoundManager.PlaybackFlags.None, null, string.Empty);
 	}
 
 	[RPC]
